@@ -1,0 +1,10 @@
+using UnityEngine;
+
+
+/// <summary>
+/// No members here.
+/// </summary>
+public class AdManager : MonoBehaviour
+{
+  
+}
