@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using System;
 using PreviewLabs;
-using GameDataEditor;
 
 public class BattleEvent : MonoBehaviour {
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Entity;
 
 /// <summary>
 /// Buy-only equip shop. Items are split into groups switched with the arrow buttons. Dungeon prices
