@@ -1541,7 +1541,7 @@ public class BattleEvent : MonoBehaviour {
         }
     }
 
-	public void StartPlayerTurn(float wait)
+	public void StartPlayerTurn(float wait = 0f)
     {
 		StartCoroutine (ShowPlayerTurnMessage (wait));
     }
@@ -1579,7 +1579,7 @@ public class BattleEvent : MonoBehaviour {
         playerStatus.UpdateStatus();
         Save();
         EnableInput();
-        cardManager.ModeType = playerData.IsParalysis ? CardManager.Mode.Paralysis : CardManager.Mode.Battle;
+        cardManager.ModeType = playerData.IsParalysis ? CardManager.Mode.BattleWidhParalysis : CardManager.Mode.Battle;
         if (isTutorial)
         {
             tutorialController.EnableInput();
@@ -2332,7 +2332,7 @@ public class BattleEvent : MonoBehaviour {
 
     public void EndBattleTutorial()
     {
-        DungeonController dc = DungeonController.GetInstance();
+        DungeonController dc = GetDungeonController();
         dc.SwitchTown(false);   //次のフロアから冒頭操作を開始する
     }
 

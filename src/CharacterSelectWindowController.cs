@@ -212,7 +212,7 @@ public class CharacterSelectWindowController : MonoBehaviour
                 PopupTextController.Show(PopupTextController.Type.SoulTransfer);
 
                 // 「そんな事できるの？」
-                townManager.SetMessage(Str.TOWN_MAYOH_DESC2, useContinue: true);
+                townManager.SetMessage(Str.TOWN_MAYOH_DESC2, isAnimation: true);
             }
         });
     }

@@ -48,6 +48,14 @@ public class DialogOk : MonoBehaviour
     public delegate void OnCallbackDialog(int dialogId, Result result);
 
     /// <summary>
+    /// 画面中央に出すダイアログのID
+    /// </summary>
+    public static class Mode
+    {
+        public const int SCREEN_CENTER = 0;
+    }
+
+    /// <summary>
     /// 表示時のオフセットYを設定
     /// </summary>
     /// <param name="offset"></param>
@@ -108,7 +116,7 @@ public class DialogOk : MonoBehaviour
     /// <param name="parent">親子付けするオブジェクト</param>
     /// <param name="message">表示するメッセージ</param>
     /// <param name="callback">コールバック</param>
-    public static void Show(int dialogId, GameObject parent, Str message, OnCallbackDialog callback)
+    public static void Show(int dialogId, GameObject parent, Str message, OnCallbackDialog callback = null)
     {
         Show(dialogId, parent, message, Str.DLGOK_OK, callback);
     }
@@ -134,7 +142,7 @@ public class DialogOk : MonoBehaviour
     /// <param name="parent">親子付けするオブジェクト</param>
     /// <param name="message">表示するメッセージ</param>
     /// <param name="callback">コールバック</param>
-    public static void Show(int dialogId, GameObject parent, string message, OnCallbackDialog callback)
+    public static void Show(int dialogId, GameObject parent, string message, OnCallbackDialog callback = null)
     {
         Show(dialogId, parent, message, StringData.Get(Str.DLGOK_OK), callback);
     }

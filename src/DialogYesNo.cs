@@ -44,6 +44,14 @@ public class DialogYesNo : MonoBehaviour
 
     public delegate void OnCallbackDialog(int dialogId, Result result);
 
+    /// <summary>
+    /// 画面中央に出すダイアログのID
+    /// </summary>
+    public static class Mode
+    {
+        public const int SCREEN_CENTER = 0;
+    }
+
     private void Awake()
     {
         // Runs during Instantiate, before Show sets the labels it was given.

@@ -16,7 +16,9 @@ public class DungeonArea
 		BrightRoom,
 		WarpRoom,
 
-		Max
+		Max,
+		BossEntrance,
+		AeriesBossEntrance,
 	}
 
 
@@ -120,7 +122,7 @@ public class DungeonArea
 	public class CmdSet
 	{
 		public Command command = Command.NONE;
-		public Str strSelect = Str.Max;
+		public Str strSelect = Str.DUMMY_TEXT;
 
 		public CmdSet( Command cmd, Str str )
 		{

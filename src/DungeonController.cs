@@ -512,9 +512,9 @@ public class DungeonController : MonoBehaviour {
 			if(!IsInLoad) {
 				// With isRaiseRandomEvent false no roll is made and the area behaves as if no
 				// event occurred.
-				RandomEvent.Type eventType = (RandomEvent.Type)(isRaiseRandomEvent ? (int)randomEvent.GetRandomEvent() : (int)RandomEvent.Type.NONE);
+				RandomEvent.Type eventType = (RandomEvent.Type)(isRaiseRandomEvent ? (int)randomEvent.GetRandomEvent() : (int)RandomEvent.Type.None);
 				string message = dungeonData.DescNoEvent;
-				if( eventType != RandomEvent.Type.NONE ) {
+				if( eventType != RandomEvent.Type.None ) {
 					message = $"イベント発生：{RandomEvent.GetInstance().GetRandomEvent()}";
 					Debug.Log(message);
 					randomEvent.InitEvent(eventType, this);

@@ -104,16 +104,16 @@ public class Entity_QuestData : ScriptableObject
 			get { return (GetRequesterType() == RequesterType.PlayableCharacter); }
 		}
 
-		Str strRequesterName = Str.Empty;
-		Str strName = Str.Empty;
-		Str strDescFormat = Str.Empty;
-		Str strDescShortFormat = Str.Empty;
+		Str strRequesterName = Str.DUMMY_TEXT;
+		Str strName = Str.DUMMY_TEXT;
+		Str strDescFormat = Str.DUMMY_TEXT;
+		Str strDescShortFormat = Str.DUMMY_TEXT;
 		int UnlockDayMin = 0;
 		int UnlockDayMax = 0;
 
 		/// <summary>
 		/// Must run before Name, RequesterName, GetDesc or IsUnlock. Until then the Str fields are
-		/// Str.Empty, and the day window is 0..0, so only day 0 unlocks.
+		/// Str.DUMMY_TEXT, and the day window is 0..0, so only day 0 unlocks.
 		/// </summary>
 		public void InitString()
 		{

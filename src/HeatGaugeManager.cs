@@ -226,13 +226,13 @@ public class HeatGaugeManager : MonoBehaviour {
 		bool isWeapon = ( weapon != null );
 
 		// 装備してる武器の種類により最大ゲージ数を変更する
-		Entity_EquipData.Param.Type weaponType = isWeapon ? weapon.EquipData.GetEquipType() : Entity_EquipData.Param.Type.None;
+		Entity_EquipData.Param.Type weaponType = isWeapon ? weapon.EquipData.GetEquipType() : Entity_EquipData.Param.Type.Max;
 		switch( weaponType ) {
 			case Entity_EquipData.Param.Type.Knuckle:	maxGauge =  7; break;
 			case Entity_EquipData.Param.Type.Dagger:	maxGauge =  8; break;
 			case Entity_EquipData.Param.Type.Sword:
 			case Entity_EquipData.Param.Type.Spear:		maxGauge =  9; break;
-			// No weapon gives type None, so the cap is 10.
+			// No weapon gives type Max, so the cap is 10.
 			default:									maxGauge = 10; break;
 		}
 
@@ -263,7 +263,7 @@ public class HeatGaugeManager : MonoBehaviour {
 																EquipManager.GetInstance().GetCurrentAttributePower(
 																	battleEvent.AttackWeaponPlusRate, battleEvent.AttackOtherPlusRate ) );
 		
-		textWeaponSymbolRate.gameObject.SetActive( isWeapon && weapon.EquipData.Attribute != Entity_EquipData.ATTRIBUTE.NONE );
+		textWeaponSymbolRate.gameObject.SetActive( isWeapon && weapon.EquipData.Attribute != Entity_EquipData.Param.AttributeType.None );
 
         // 最大ゲージ数を設定
         maxCountGauge = maxGauge;

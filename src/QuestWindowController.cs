@@ -234,9 +234,9 @@ public class QuestWindowController : MonoBehaviour
 	/// </summary>
 	private void InitControlText()
 	{
-		Lib.SetUIText(textTitle, IsModeQuestBoard ? Str.TE_TITLE_QUESTBOARD : Str.TE_TITLE_QUESTCHECK);
-		Lib.SetUIText(textButtonSelect, IsModeQuestBoard ? Str.TE_BUTTON_ACCEPT : Str.NOTHING);
-		Lib.SetUIText(textButtonCancel, IsModeQuestBoard ? Str.TE_BUTTON_CLOSE : Str.TE_BUTTON_RETURN);
+		Lib.SetUIText(textTitle, IsModeQuestBoard ? Str.QWC_TITLE : Str.QWC_TITLE_WORKING_QUEST);
+		Lib.SetUIText(textButtonSelect, IsModeQuestBoard ? Str.QWC_BUTTON_ACCEPT : Str.DUMMY_TEXT);
+		Lib.SetUIText(textButtonCancel, IsModeQuestBoard ? Str.QWC_BUTTON_CANCEL : Str.QWC_BUTTON_CANCEL);
 
 		// ダンジョンリストから呼ばれた時は
 		if (IsModeDungeonList)

@@ -603,7 +603,7 @@ public class RandomEvent : MonoBehaviour
         }
         else
         {
-            Str msg = isCheepPotion ? Str.RE_POWERUP_NOCOIN3 : Str.RE_POWERUP_NOCOIN2;
+            Str msg = isCheepPotion ? Str.RE_POWERUP_NO_MONEY : Str.RE_POWERUP_NO_STONE;
             dungeonController.SetMessage(StringData.Get(msg));
             yield return new WaitForSeconds(intervalEvent);
         }
@@ -752,7 +752,7 @@ public class RandomEvent : MonoBehaviour
             int materialId = DungeonEvent.GetInstance().GetData(dungeonController.DungeonData.Id, dungeonController.GetCurrentFloor()).GetRandomMaterial();
             int num = 1;
             Entity_MaterialData.Param mData = MaterialData.GetInstance().GetMaterialData(materialId);
-            string msg = string.Format(StringData.Get(MaterialManager.GetInstance().AddItem(materialId, num) ? Str.RE_FLOOR_SUCCESS : Str.RE_FLOOR_SUCCESS_CANCEL), mData.Name, num);
+            string msg = string.Format(StringData.Get(MaterialManager.GetInstance().AddItem(materialId, num) ? Str.RE_FLOOR_FMT_MATERIAL : Str.RE_FLOOR_FMT_MATERIAL_FIULL), mData.Name, num);
             treasureEvent.ShowGetItem(mData.Path, msg);
             yield return new WaitForSeconds(intervalEventAfter);
             EndEvent();

@@ -616,7 +616,7 @@ public class ScenarioManager : MonoBehaviour {
             text = Str.SELECT_NEXT.ToString();
         }
         townManager.ClearSelection();
-        townManager.SetSelectionText(StringData.Get(text));
+        townManager.SetSelectionText(StringData.Get(text), 0);
         Selection();
     }
 
@@ -817,7 +817,7 @@ public class ScenarioManager : MonoBehaviour {
         yield return new WaitForSeconds(interval);
 
         // ランダムにフレーバーテキスト
-        Str FlavorTextID = Str.TOWN_BAR_DRINK_AFTER_TEXT_001 + Lib.GetRandomValue(30);
+        Str FlavorTextID = Str.TOWN_BAR__INFO01 + Lib.GetRandomValue(30);
         townManager.SetMessage(StringData.Get(FlavorTextID));
         townManager.DisableInput(false);
         ExecCommand();
@@ -936,7 +936,7 @@ public class ScenarioManager : MonoBehaviour {
 
     // プレイヤー変更
     private void ChangeCharacter() {
-        List<CharacterData.CharacterStatus> listCharacterSoul =
+        List<Entity_CharacterData.Param> listCharacterSoul =
             CharacterData.GetInstance().GetCharacterListForChangeSoul(playerData.GetCurrentCharacter());
 
         if (listCharacterSoul.Count == 0) {

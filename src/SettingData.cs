@@ -8,6 +8,13 @@ public class SettingData
     {
         Story = 0,
         Challenge,
+        Unknown,
+    }
+
+    public enum TextSpeed
+    {
+        High = 1,
+        Fast = 3,
     }
 
     static private Mode mode;

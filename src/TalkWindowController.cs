@@ -116,7 +116,7 @@ public class TalkWindowController : MonoBehaviour
 			this.townManager.SetMessage (StringData.Get (Str.TOWN_BAR__DESC_TALK_LONELY));
 
 			// 待ってから抜ける
-			this.townManager.StartDelayAndReturnScenario (this.intervalMessageWait);
+			this.townManager.StartDelayAndReturnScenario (this.intervalMessageWait, true);
 			this.gameObject.SetActive (false);
 			return;
 		}

@@ -2,6 +2,7 @@ using System.Collections;
 using PreviewLabs;
 using UnityEngine;
 using UnityEngine.UI;
+using PlayerPrefs = PreviewLabs.PlayerPrefs;
 
 public class TitleManager : MonoBehaviour
 {
