@@ -1,0 +1,77 @@
+// Runs the game in-process as the host does: a fresh save folder, the program's static state as at a
+// new start, the Title scene, and the host's typed commands.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class GameRun
+{
+    static readonly List<(FieldInfo, object)> initialStatics = new List<(FieldInfo, object)>();
+
+    static GameRun()
+    {
+        foreach (Type t in typeof(PlayerData).Assembly.GetTypes())
+        {
+            if (t.IsGenericTypeDefinition) continue;
+            RuntimeHelpers.RunClassConstructor(t.TypeHandle);
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (!f.IsLiteral && !f.IsInitOnly) initialStatics.Add((f, f.GetValue(null)));
+            }
+        }
+    }
+
+    readonly StringWriter output = new StringWriter();
+    readonly GameHost host;
+    public readonly string SaveFolder;
+
+    /// <summary>A first start on a new machine; Random seeded so a run repeats.</summary>
+    public GameRun(int seed = 1)
+    {
+        SaveFolder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+        Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", SaveFolder);
+        host = new GameHost(output);
+        Restart(seed);
+    }
+
+    /// <summary>Quits and starts the program again on the same saves.</summary>
+    public void Restart(int seed = 1)
+    {
+        foreach ((FieldInfo f, object value) in initialStatics) f.SetValue(null, value);
+        UnityEngine.Random.InitState(seed);
+        host.Start();
+    }
+
+    /// <summary>Runs the commands and returns what they printed.</summary>
+    public string Do(params string[] commands)
+    {
+        output.GetStringBuilder().Clear();
+        foreach (string c in commands) host.Exec(c);
+        return output.ToString();
+    }
+
+    public string Show() { return Do("show"); }
+
+    public T Find<T>(int index = 0) where T : Component
+    {
+        return (T)Engine.ActiveComponents(typeof(T).Name)[index];
+    }
+
+    /// <summary>A field of a game object, as the scene sees it.</summary>
+    public static T Field<T>(object target, string name)
+    {
+        for (Type t = target.GetType(); t != null; t = t.BaseType)
+        {
+            FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            if (f != null) return (T)f.GetValue(target);
+        }
+        throw new ArgumentException(name);
+    }
+}
