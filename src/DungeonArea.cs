@@ -408,6 +408,8 @@ public class DungeonArea
 				break;
 
 			case TypeArea.DarkRoom:
+			case TypeArea.BossEntrance:
+			case TypeArea.AeriesBossEntrance:
 				id = 3;
 				break;
 				

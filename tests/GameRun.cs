@@ -59,6 +59,17 @@ public class GameRun
 
     public string Show() { return Do("show"); }
 
+    /// <summary>Starts a mode from the title, reading through the story the first time, and waits in the town.</summary>
+    public void EnterTown(string mode = "OnClickStoyMode")
+    {
+        Do("wait 1", "tap TitleManager." + mode, "wait 3");
+        while (UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Title" && Engine.Time < 120)
+        {
+            Do("tap TitleManager.OnClickSkip", "wait 3");
+        }
+        Do("wait 3");
+    }
+
     public T Find<T>(int index = 0) where T : Component
     {
         return (T)Engine.ActiveComponents(typeof(T).Name)[index];

@@ -88,3 +88,58 @@ public class TitleTests
             + "\nOpenURL: " + StringData.Get(Str.TW_TWITTER_RALNELIN_URL) + "\n", opened.ToString());
     }
 }
+
+public class StartModeTests
+{
+    static string Scene() { return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name; }
+
+    [Fact]
+    public void StoryModePlaysTheStoryOnceThenGoesStraightToTown()
+    {
+        GameRun game = new GameRun();
+        game.Do("wait 1", "tap TitleManager.OnClickStoyMode", "wait 3");
+        Assert.Contains("textStory: SC_STORY01", game.Show());
+        game.EnterTown();
+        Assert.Equal("Town", Scene());
+        Assert.True(PreviewLabs.PlayerPrefs.HasKey("Story.PlayerData.TownPlace"));
+        Assert.Contains("textMessage: TOWN_MAYOH_DESC", game.Show());
+        // A setting change writes the store to disk.
+        game.Do("tap TownManager.OnClickSetting", "tap SettingWindowController.OnClickFlash False");
+
+        game.Restart();
+        game.Do("wait 1", "tap TitleManager.OnClickStoyMode", "wait 3");
+        Assert.Equal("Town", Scene());
+    }
+
+    [Fact]
+    public void LanguageChoiceIsKeptAfterARestart()
+    {
+        GameRun game = new GameRun();
+        game.Do("wait 1", "tap TitleManager.OnClickLanguage", "tap TitleManager.OnClickLanguageEnglish");
+        Assert.False(StringData.IsLangJp());
+        TitleManager title = game.Find<TitleManager>();
+        Assert.Equal(Color.white, GameRun.Field<UnityEngine.UI.Text>(title, "textJapanese").color);
+        game.EnterTown();
+        game.Do("tap TownManager.OnClickSetting", "tap SettingWindowController.OnClickFlash False");
+        game.Restart();
+        Assert.False(StringData.IsLangJp());
+        game.Do("wait 1", "tap TitleManager.OnClickLanguageJapanese");
+        Assert.True(StringData.IsLangJp());
+    }
+
+    [Fact]
+    public void ChallengeModeKeepsItsSavesApartFromStory()
+    {
+        GameRun game = new GameRun();
+        game.EnterTown();
+        PlayerData.GetInstance().AddGold(400);
+        PlayerData.GetInstance().Save(true);
+        game.Restart();
+        game.EnterTown("OnClickChallengeMode");
+        Assert.Equal("Town", Scene());
+        Assert.Equal(SettingData.Mode.Challenge, SettingData.PlayMode);
+        Assert.Equal(100, PlayerData.GetInstance().CoinCount);
+        Assert.True(PreviewLabs.PlayerPrefs.HasKey("Challenge.PlayerData.Coin"));
+        Assert.Equal(500, PreviewLabs.PlayerPrefs.GetInt("Story.PlayerData.Coin"));
+    }
+}

@@ -46,11 +46,13 @@ namespace UnityEngine
             return Load(path) as T;
         }
 
-        internal static Type FindType(string name)
+        // The engine's and the game's classes derived from baseType.
+        internal static Type FindType(string name, Type baseType)
         {
             foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
-                Type t = assembly.GetTypes().FirstOrDefault(x => x.Name == name && !x.IsNested);
+                if (assembly != typeof(Object).Assembly && !assembly.GetReferencedAssemblies().Any(a => a.Name == "UnityEngine")) continue;
+                Type t = assembly.GetTypes().FirstOrDefault(x => x.Name == name && !x.IsNested && baseType.IsAssignableFrom(x));
                 if (t != null) return t;
             }
             throw new InvalidOperationException("Unknown class " + name);
@@ -58,7 +60,7 @@ namespace UnityEngine
 
         static Object LoadTable(JObject json)
         {
-            Object table = (Object)json.ToObject(FindType((string)json["class"]));
+            Object table = (Object)json.ToObject(FindType((string)json["class"], typeof(ScriptableObject)));
             return table;
         }
 
@@ -87,7 +89,7 @@ namespace UnityEngine
             if (parent != null) go.transform.SetParentRaw(parent);
             if (node["components"] is JArray components)
             {
-                foreach (var c in components) go.AddComponent(FindType((string)c));
+                foreach (var c in components) go.AddComponent(FindType((string)c, typeof(Component)));
             }
             if (node["children"] is JArray children)
             {
