@@ -83,6 +83,17 @@ public class Purchaser : MonoBehaviour , IStoreListener
     {
         // すでに初期化済みの場合は何もしない
         if (IsInitialized()) { return; }
+
+        // 魔石は消耗型、広告削除・ブースト・サポートは非消耗型
+        var builder = ConfigurationBuilder.Instance(StandardPurchasingModule.Instance());
+        builder.AddProduct(productIdStone20, ProductType.Consumable);
+        builder.AddProduct(productIdStone50, ProductType.Consumable);
+        builder.AddProduct(productIdStone200, ProductType.Consumable);
+        builder.AddProduct(productIdStone500, ProductType.Consumable);
+        builder.AddProduct(productIdAdDelete, ProductType.NonConsumable);
+        builder.AddProduct(productIdBoost, ProductType.NonConsumable);
+        builder.AddProduct(productIdSupport, ProductType.NonConsumable);
+        UnityPurchasing.Initialize(this, builder);
     }
 
     private bool IsInitialized()

@@ -23,9 +23,11 @@ namespace UnityEngine
 
         internal static bool buildingTemplate;
         internal static long frameCount;
-        internal static float time;
+        // The clock counts frames, so a long run keeps exact seconds.
+        internal static double time { get { return frameCount / 30.0; } }
 
         static readonly List<GameObject> objects = new List<GameObject>();
+        static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         static readonly List<Component> pendingFill = new List<Component>();
         static readonly List<Object> destroyQueue = new List<Object>();
         static bool isBuilding;
@@ -34,7 +36,7 @@ namespace UnityEngine
 
         public static string ActiveSceneName { get { return activeSceneName; } }
 
-        public static float Time { get { return time; } }
+        public static float Time { get { return (float)time; } }
 
         /// <summary>Forgets every object, the clock and the cached stores, as a new start of the program.</summary>
         public static void Reset()
@@ -46,7 +48,7 @@ namespace UnityEngine
             pendingScene = null;
             activeSceneName = "";
             frameCount = 0;
-            time = 0;
+            behaviours.Clear();
             ArraySizes.Clear();
             Resources.ClearCache();
             PlayerPrefs.Reload();
@@ -151,6 +153,7 @@ namespace UnityEngine
             go.components.Add(c);
             if (c is Selectable && go.GetComponent<Image>() == null) AddComponent(go, typeof(Image));
             if (go.isTemplate) return c;
+            if (c is MonoBehaviour added) behaviours.Add(added);
             if (isBuilding)
             {
                 pendingFill.Add(c);
@@ -281,6 +284,7 @@ namespace UnityEngine
                     SendMessage(mb, "OnDisable");
                 }
                 if (mb.isAwoken) SendMessage(mb, "OnDestroy");
+                behaviours.Remove(mb);
             }
             c.isDestroyed = true;
         }
@@ -335,6 +339,7 @@ namespace UnityEngine
                 Component n = (Component)Activator.CreateInstance(c.GetType(), true);
                 n.gameObject = copy;
                 if (c is Behaviour b) ((Behaviour)n).isEnabled = b.isEnabled;
+                if (n is MonoBehaviour added) behaviours.Add(added);
                 copy.components.Add(n);
                 map[c] = n;
             }
@@ -536,28 +541,44 @@ namespace UnityEngine
         public static void Frame(Action input = null)
         {
             frameCount++;
-            time += FrameSeconds;
-            List<MonoBehaviour> live = LiveBehaviours();
-            foreach (MonoBehaviour mb in live) CallStart(mb);
+            foreach (MonoBehaviour mb in behaviours.ToArray()) CallStart(mb);
             if (input != null)
             {
                 try { input(); }
                 catch (Exception e) { LogException(e is TargetInvocationException t ? t.InnerException : e); }
             }
-            foreach (MonoBehaviour mb in LiveBehaviours())
+            foreach (MonoBehaviour mb in behaviours.ToArray())
             {
-                if (!mb.isActiveAndEnabled || mb.isDestroyed) continue;
+                if (mb.isDestroyed || !mb.isAwoken || !mb.isActiveAndEnabled) continue;
                 CallStart(mb);
-                SendMessage(mb, "Update");
+                CallUpdate(mb);
             }
-            foreach (MonoBehaviour mb in LiveBehaviours())
+            foreach (MonoBehaviour mb in behaviours.ToArray())
             {
-                foreach (Coroutine co in mb.coroutines.ToList())
+                if (mb.coroutines.Count == 0 || mb.isDestroyed || !mb.gameObject.activeInHierarchy) continue;
+                foreach (Coroutine co in mb.coroutines.ToArray())
                 {
                     if (!mb.isDestroyed && mb.gameObject.activeInHierarchy && co.IsReady()) co.Step();
                 }
             }
             EndOfFrame();
+        }
+
+        // Update through a delegate made once per behaviour: most scripts have an empty Update.
+        static void CallUpdate(MonoBehaviour mb)
+        {
+            if (!mb.isUpdateResolved)
+            {
+                mb.isUpdateResolved = true;
+                MethodInfo m = FindMethod(mb.GetType(), "Update");
+                if (m != null && m.GetParameters().Length == 0 && m.ReturnType == typeof(void) && m.GetMethodBody()?.GetILAsByteArray().Length > 2)
+                {
+                    mb.updateCall = (Action)Delegate.CreateDelegate(typeof(Action), mb, m);
+                }
+            }
+            if (mb.updateCall == null) return;
+            try { mb.updateCall(); }
+            catch (Exception e) { LogException(e); }
         }
 
         static void CallStart(MonoBehaviour mb)
@@ -576,20 +597,6 @@ namespace UnityEngine
                 foreach (Object o in queue) DestroyNow(o);
             }
             if (pendingScene != null) LoadSceneNow(pendingScene);
-        }
-
-        static List<MonoBehaviour> LiveBehaviours()
-        {
-            List<MonoBehaviour> list = new List<MonoBehaviour>();
-            foreach (GameObject go in objects.ToList())
-            {
-                if (go.isDestroyed || !go.activeInHierarchy) continue;
-                foreach (Component c in go.components.ToList())
-                {
-                    if (c is MonoBehaviour mb && !mb.isDestroyed) list.Add(mb);
-                }
-            }
-            return list;
         }
 
         /// <summary>Runs frames for the given simulated time.</summary>

@@ -11,6 +11,8 @@ namespace UnityEngine
         internal bool isAwoken;
         internal bool isStarted;
         internal bool isOnEnableCalled;
+        internal bool isUpdateResolved;
+        internal Action updateCall;
         internal readonly List<Coroutine> coroutines = new List<Coroutine>();
 
         public Coroutine StartCoroutine(IEnumerator routine)
@@ -118,7 +120,7 @@ namespace UnityEngine
         readonly MonoBehaviour owner;
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         object waitingFor;
-        float resumeTime;
+        double resumeTime;
         long lastStepFrame = -1;
         internal bool isDone;
         internal string MethodName;
@@ -141,7 +143,7 @@ namespace UnityEngine
         internal bool IsReady()
         {
             if (isDone || lastStepFrame == Engine.frameCount) return false;
-            if (waitingFor is WaitForSeconds) return Time.time >= resumeTime - 1e-4f;
+            if (waitingFor is WaitForSeconds) return Engine.time >= resumeTime - 1e-6;
             if (waitingFor is Coroutine co) return co.isDone;
             if (waitingFor is CustomYieldInstruction cy) return !cy.keepWaiting;
             return true;
@@ -179,7 +181,7 @@ namespace UnityEngine
                 }
                 if (current is WaitForSeconds wait)
                 {
-                    resumeTime = Time.time + wait.seconds;
+                    resumeTime = Engine.time + wait.seconds;
                 }
                 waitingFor = current;
                 return;

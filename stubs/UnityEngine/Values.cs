@@ -131,7 +131,7 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime { get { return Engine.FrameSeconds; } }
-        public static float time { get { return Engine.time; } }
+        public static float time { get { return (float)Engine.time; } }
         public static int frameCount { get { return (int)Engine.frameCount; } }
     }
 
