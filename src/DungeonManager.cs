@@ -107,8 +107,7 @@ public class DungeonManager {
 		// DungeonAreaManager.Load(dungeonId)の情報を削除
 		foreach ( Entity_DungeonData.Param data in dungeonData.List ) {
 			// Clears the saved layout and marker of every dungeon in the table, while unlocks
-			// stay. The cleared list is emptied only in memory and reaches storage on the next
-			// Save.
+			// stay.
 			if ( data != null ) {
                  DungeonAreaManager.ResetDungeon(data.Id);
             }
@@ -116,6 +115,7 @@ public class DungeonManager {
 
         // クリア情報を削除
         listCleared.Clear();
+		Save();
 	}
 
 	// クリア済みチェック

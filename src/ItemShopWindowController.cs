@@ -81,7 +81,7 @@ public class ItemShopWindowController : ItemWindowController
         // ショップアイテムの用意
         // カンマとセミコロン区切りデータを作る
         // 最低１グループ作る
-        groupMax = 0;
+        currentGroup = groupMax = 0;
         string[] group = listItem.Split (';');
         if (group == null || group.Length == 0) {
             return;

@@ -513,12 +513,11 @@ public class ScenarioManager : MonoBehaviour {
     }
 
     /// <summary>
-    /// Returns false only when the condition string is null-free and empty; ParseCondition decides
-    /// every other case.
+    /// A missing or empty condition counts as false; ParseCondition decides every other case.
     /// </summary>
     private bool IsCompare(string compareString) {
         if (compareString != null
-            || compareString.Length > 0) {
+            && compareString.Length > 0) {
             ParseCondition.isDebugPrint = isDebugCompare;
             return ParseCondition.Eval(compareString, playerData);
         }

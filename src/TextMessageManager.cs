@@ -105,10 +105,9 @@ public class TextMessageManager : MonoBehaviour
 
 		// Copies so the speed setting changes only this run, never the serialized defaults.
 		float intervalTextEffectLocal = intervalTextEffect;
-		// Japanese uses textEffectCharNum per tick; any other language uses
-		// textEffectCharNumMultiple directly, not as a multiplier. With defaults 2 and 2 both show
-		// 2 characters per tick.
-		int textEffectCharNumLocal = (StringData.IsLangJp() ? textEffectCharNum : textEffectCharNumMultiple);
+		// Japanese uses textEffectCharNum per tick; any other language multiplies it by
+		// textEffectCharNumMultiple. With defaults 2 and 2 that is 2 and 4 characters per tick.
+		int textEffectCharNumLocal = (StringData.IsLangJp() ? textEffectCharNum : textEffectCharNum * textEffectCharNumMultiple);
 
 		int speed = SettingData.GetTextSpeed();
 		switch(speed)
