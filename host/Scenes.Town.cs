@@ -197,6 +197,8 @@ public static partial class Scenes
         BattleEvent battle = battleObject.GetComponent<BattleEvent>();
         HeatGaugeManager heatGauge = battleObject.GetComponent<HeatGaugeManager>();
         TutorialController tutorial = battleObject.GetComponent<TutorialController>();
+        battle.intervalPlayerAttackPre = 0.5f;     // the scene's pauses around a card's result
+        battle.intervalPlayerAttackAfter = 1.5f;
         Image flash = Child<Image>(battleObject, "InputDisablePanel");
         flash.color = Color.clear;
         Set(battle, "InputDisablePanel", flash.gameObject);

@@ -1258,7 +1258,7 @@ public class BattleEvent : MonoBehaviour {
         bool isExist = false;
         foreach(int monsterId in listDestroyedMonsterId)
         {
-            // Every destroyed id is offered to the quest manager, including monsters that escaped.
+            // Every killed monster's id is offered to the quest manager.
             if( QuestManager.GetInstance().AddDestroyMonster(monsterId))
             {
                 isExist=true;
@@ -1497,7 +1497,7 @@ public class BattleEvent : MonoBehaviour {
         yield return new WaitForSeconds (intervalEnemyAttackAfter);
         playerData.AddTurn ();
 
-        // An escaping monster is recorded as destroyed without exp or gold and taken out of the
+        // An escaping monster is removed without exp, gold or a quest kill and taken out of the
         // list, so its slot index no longer matches saved keys from before.
         if (isEscape) {//モンスターが逃げる
             DestroyedMonster (info,false);
@@ -1816,10 +1816,6 @@ public class BattleEvent : MonoBehaviour {
         // The result is discarded; this call does not change the target chosen above.
         GetRandomTarget();
 
-        // Declared outside the loop, so once a weak monster sets the rate, later monsters in the
-        // same use keep the boost.
-        float powerUpRate = 1.0f;
-
         //リスト中のモンスターにダメージ処理
         foreach (MonsterInfo info in listMonsterInfo)
         {
@@ -1828,6 +1824,7 @@ public class BattleEvent : MonoBehaviour {
                 if (monsterInfoTargetOne == null || monsterInfoTargetOne == info)    //ターゲットが全体、もしくはこのモンスターの場合
                 {
                     Entity_MonsterData.Param enemyData = info.data;
+                    float powerUpRate = 1.0f;
 
                     //相手の弱点属性＆アイテムの属性
                     Entity_MonsterData.Param.AttrType itemAtt = (Entity_MonsterData.Param.AttrType)itemData.ItemAtt;
@@ -1967,11 +1964,10 @@ public class BattleEvent : MonoBehaviour {
 
     public void DestroyedMonster(MonsterInfo info,bool isGetExpGold=true)
     {
-        // Every removed monster is recorded for quests; exp and gold are pooled only for kills,
-        // not escapes.
-        listDestroyedMonsterId.Add(info.data.MonsterID);
+        // Kills are recorded for quests and pool exp and gold; escapes are not.
         if (isGetExpGold)
         {
+            listDestroyedMonsterId.Add(info.data.MonsterID);
             getGold += info.data.MonsterGold;
             getExp += info.data.MonsterExp;
         }

@@ -12,6 +12,9 @@ public class CardUseCheck : MonoBehaviour, IBeginDragHandler, IDragHandler, IEnd
 {
     public int CardIndex { get; set; }
 
+    private const float GUARD_RATE_PER_LEVEL = 0.1f;
+    private const int HEAL_PERCENT_PER_LEVEL = 10;
+
     private DungeonController dungeonController;
     private CardManager cardManager;
     private CardStatus cardStatus;
@@ -71,6 +74,14 @@ public class CardUseCheck : MonoBehaviour, IBeginDragHandler, IDragHandler, IEnd
             if (!isDummy && targetIndex >= 0)
             {
                 StartCoroutine(AttackStart(battleEvent, battleEvent.GetMonsterInfo(targetIndex)));
+                return;
+            }
+            // 敵以外へ持ち上げた物理・魔法カードは自分に使う（防御・回復）
+            TutorialController tutorial = TutorialController.GetInstance();
+            bool isGuardCard = cardStatus.EffectType == CardStatus.Effect.Slash || cardStatus.EffectType == CardStatus.Effect.Spell;
+            if (isGuardCard && position.y >= cardManager.MaxCardY && !(tutorial.IsInTutorial() && tutorial.IsDisableGuard()))
+            {
+                StartCoroutine(GuardStart(battleEvent));
                 return;
             }
         }
@@ -217,6 +228,41 @@ public class CardUseCheck : MonoBehaviour, IBeginDragHandler, IDragHandler, IEnd
             cardManager.ResetCard(CardIndex);
             battleEvent.AddTurn();
         }
+    }
+
+    /// <summary>
+    /// 防御・回復: a physical card raises the defence by GUARD_RATE_PER_LEVEL a card level until it
+    /// wears off, a magic card restores HEAL_PERCENT_PER_LEVEL of the max HP a level. Then the card
+    /// is redrawn and the turn passes.
+    /// </summary>
+    private IEnumerator GuardStart(BattleEvent battleEvent)
+    {
+        PlayerData playerData = PlayerData.GetInstance();
+        int level = cardStatus.CardLevel;
+        string msg;
+        float wait;
+        cardManager.SetEnableCard(false);
+        battleEvent.DisableInput(true);
+        if (cardStatus.EffectType == CardStatus.Effect.Slash)
+        {
+            playerData.AddSkillUpPercentDef(GUARD_RATE_PER_LEVEL * level);
+            msg = string.Format(StringData.Get(Str.CUC_FMT_DEFFENCE), playerData.PlayerName, Mathf.RoundToInt(GUARD_RATE_PER_LEVEL * level * 100f));
+            SoundManager.GetInstance().PlaySE(SoundManager.SE.Equipping, true);
+            wait = battleEvent.StartPlayerGuardAnimation();
+        }
+        else
+        {
+            int hp = playerData.PlayerHp;
+            playerData.RecoveryHpPercent(HEAL_PERCENT_PER_LEVEL * level);
+            msg = string.Format(StringData.Get(Str.CUC_FMT_HEAL), playerData.PlayerName, playerData.PlayerHp - hp);
+            SoundManager.GetInstance().PlaySE(SoundManager.SE.HpRecoverry, true);
+            wait = battleEvent.StartPlayerHealAnimation();
+        }
+        PlayerStatus.GetInstance().UpdateStatus();
+        battleEvent.SetMessage(msg, true);
+        yield return new WaitForSeconds(wait);
+        cardManager.ResetCard(CardIndex);
+        battleEvent.AddTurn();
     }
 
     /// <summary>

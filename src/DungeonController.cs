@@ -515,7 +515,7 @@ public class DungeonController : MonoBehaviour {
 				RandomEvent.Type eventType = (RandomEvent.Type)(isRaiseRandomEvent ? (int)randomEvent.GetRandomEvent() : (int)RandomEvent.Type.None);
 				string message = dungeonData.DescNoEvent;
 				if( eventType != RandomEvent.Type.None ) {
-					message = $"イベント発生：{RandomEvent.GetInstance().GetRandomEvent()}";
+					message = $"イベント発生：{eventType}";
 					Debug.Log(message);
 					randomEvent.InitEvent(eventType, this);
 				}else{

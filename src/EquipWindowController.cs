@@ -314,6 +314,11 @@ public class EquipWindowController : MonoBehaviour
             UpdateItemList();
             ShowMessage(StringData.Format(Str.EWC_FMT_EQUIP_ITEM, info.Name));
             PlayerStatus.GetInstance().ChangeParamByEquip();
+            // バトルチュートリアル：装備したらウィンドウを閉じて次へ（下ボタンは無効）
+            if (TutorialController.GetInstance().IsInTutorial()) {
+                townManager.OnClickEquip();
+                TutorialController.GetInstance().PlayNext();
+            }
         }
     }
 

@@ -243,10 +243,9 @@ public class ItemManager
 		{
 			foreach (int lv in listItemlv)
 			{
-				// An item is added once for every listed level at or above its rarity. With levels
-				// 1 and 3, a rarity 1 item appears twice and a rarity 3 item once, which doubles
-				// its chance of being picked.
-				if (itemData.ItemRare <= lv)
+				// An item is added once for every listed level equal to its rarity, so repeated
+				// levels weight the draw.
+				if (itemData.ItemRare == lv)
 				{
 					list.Add(itemData);
 				}

@@ -710,6 +710,12 @@ public class PlayerData
     public float SkillUpPercentMagic { get { return skillUpPercentMagic; } }
     public float SkillUpPercentAvoid { get { return skillUpPercentAvoid; } }
 
+    // 防御カードによる防御アップ
+    public void AddSkillUpPercentDef(float value)
+    {
+        skillUpPercentDef += value;
+    }
+
     /// <summary>
     /// A skill's raise or lowering wears off by a fixed step per turn and stops at 0.
     /// </summary>
