@@ -492,6 +492,7 @@ public class EquipWindowController : MonoBehaviour
         IsBuy = IsShop = IsStore = IsTakeOut = IsBlacksmith = false;
 
         if (isReturnScenario) {
+            UIManager.GetInstance().EnableBottomButton(true);
             townManager.ReturnScenario(null, isBackPlace);
         }
     }

@@ -312,6 +312,7 @@ public class ItemWindowController : MonoBehaviour
 
         // 売却から戻る
         if (isReturnScenario) {
+            UIManager.GetInstance().EnableBottomButton(true);
             townManager.ReturnScenario(null, true);
         }
     }
