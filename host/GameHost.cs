@@ -145,7 +145,7 @@ public class GameHost
         });
         Engine.Frame(() =>
         {
-            eventData.delta = Vector2.zero;
+            eventData.delta = new Vector2(0, 0);
             foreach (IEndDragHandler h in go.GetComponents<IEndDragHandler>()) h.OnEndDrag(eventData);
             foreach (IPointerUpHandler h in go.GetComponents<IPointerUpHandler>()) h.OnPointerUp(eventData);
         });

@@ -37,8 +37,6 @@ namespace PreviewLabs
 
         public static void DeleteKey(string key) { Values.Remove(key); }
 
-        public static void DeleteAll() { Values.Clear(); }
-
         public static int GetInt(string key) { return GetInt(key, 0); }
 
         public static int GetInt(string key, int defaultValue)

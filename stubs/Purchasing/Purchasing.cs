@@ -70,7 +70,6 @@ namespace UnityEngine.Purchasing
         internal readonly List<Product> list = new List<Product>();
         public Product WithID(string id) { return list.FirstOrDefault(p => p.definition.id == id); }
         public Product WithStoreSpecificID(string id) { return list.FirstOrDefault(p => p.definition.storeSpecificId == id); }
-        public Product[] all { get { return list.ToArray(); } }
     }
 
     public class PurchaseEventArgs

@@ -528,13 +528,6 @@ namespace UnityEngine
             Debug.LogError(e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace);
         }
 
-        internal static string MethodNameOf(IEnumerator routine)
-        {
-            string n = routine.GetType().Name;
-            int a = n.IndexOf('<'), b = n.IndexOf('>');
-            return a >= 0 && b > a ? n.Substring(a + 1, b - a - 1) : n;
-        }
-
         // ---- frames ----
 
         /// <summary>Runs one frame; the action, if any, runs where a tap would (before Update).</summary>

@@ -46,16 +46,6 @@ namespace UnityEngine
             return (T)Engine.Instantiate(original, parent);
         }
 
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            return (T)Engine.Instantiate(original, parent);
-        }
-
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            return (T)Engine.Instantiate(original, null);
-        }
-
         public static T FindObjectOfType<T>() where T : Object
         {
             return (T)(Object)Engine.FindComponent(typeof(T), false);
@@ -73,8 +63,6 @@ namespace UnityEngine
         internal bool isTemplate;
         internal bool isKeptOnLoad;
         readonly Transform ownTransform;
-
-        public GameObject() : this("New Game Object") { }
 
         public GameObject(string name)
         {
@@ -155,8 +143,6 @@ namespace UnityEngine
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
 
         public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
-
-        public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
 
         public T GetComponentInChildren<T>() { return gameObject.GetComponentInChildren<T>(); }
     }

@@ -48,15 +48,6 @@ namespace UnityEngine
             parentTransform.children.Add(this);
         }
 
-        public void SetAsFirstSibling()
-        {
-            if (parentTransform == null) return;
-            parentTransform.children.Remove(this);
-            parentTransform.children.Insert(0, this);
-        }
-
-        public int GetSiblingIndex() { return parentTransform == null ? 0 : parentTransform.children.IndexOf(this); }
-
         // A name or a path of names separated by '/', looked up among the children.
         public Transform Find(string path)
         {
