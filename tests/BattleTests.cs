@@ -63,15 +63,6 @@ public class BattleTests
         game.Do(string.Format("drag CardUseCheck#{0} {1} {2}", card, x, y));
     }
 
-    static string Logged(Action run)
-    {
-        System.IO.TextWriter error = Console.Error;
-        System.IO.StringWriter log = new System.IO.StringWriter();
-        Console.SetError(log);
-        try { run(); } finally { Console.SetError(error); }
-        return log.ToString();
-    }
-
     // Waits until the battle's message is typed out, and returns it.
     string Typed()
     {
@@ -339,7 +330,7 @@ public class BattleTests
         foreach (int place in new[] { 3, 3, 1 }) game.Do("tap TownManager.OnClickSelectButton " + place, "wait 3");
         Assert.Contains("textSelect2: TOWN_TRAINING_SELECT_2", game.Show());
         TutorialController tutorial = TutorialController.GetInstance();
-        string log = Logged(() =>
+        string log = GameRun.Logged(() =>
         {
             game.Do("tap TownManager.OnClickSelectButton 1", "wait 4");
             Assert.Equal("Dummy", Monsters.Single().data.Name);

@@ -95,15 +95,6 @@ public class DungeonTests
     static string MarkerIcon() { return GameRun.Field<Image>(Dungeon, "imageMarker").sprite.name; }
     static string Monsters() { return string.Join(",", Battle.ListMonsterInfo.Select(m => m.data.MonsterName)); }
 
-    static string Logged(Action run)
-    {
-        TextWriter error = Console.Error;
-        StringWriter log = new StringWriter();
-        Console.SetError(log);
-        try { run(); } finally { Console.SetError(error); }
-        return log.ToString();
-    }
-
     // Lifts out of the hand the first card the current event lets the player use.
     CardStatus UseFirstEnabledCard()
     {
@@ -471,7 +462,7 @@ public class DungeonTests
     {
         Enter();
         Assert.Contains("TE_EVENT_START_STONE", Event(RandomEvent.Type.TreasureEx));
-        string log = Logged(() => Choose(0, 4));
+        string log = GameRun.Logged(() => Choose(0, 4));
         Assert.Contains("GameAdManager: rewarded video watched", log);
         Assert.Equal(5010, EquipManager.GetInstance().ListItem.Single().Id);  // the floor's TreasureExLvList is rarity 2
     }
@@ -639,7 +630,7 @@ public class DungeonTests
     {
         Enter();
         string log = "";
-        for (int i = 0; i < 10 && !log.Contains("イベント発生"); i++) log = Logged(() => Choose(0, 3));
+        for (int i = 0; i < 10 && !log.Contains("イベント発生"); i++) log = GameRun.Logged(() => Choose(0, 3));
         RandomEvent.EventData running = GameRun.Field<RandomEvent.EventData>(Events, "eventData");
         string started = running != null ? running.type.ToString() : Battle.IsInBattle ? "Monster" : "None";
         Assert.Equal(started, Regex.Match(log, "イベント発生：(\\w+)").Groups[1].Value);

@@ -75,6 +75,17 @@ public class GameRun
         return (T)Engine.ActiveComponents(typeof(T).Name)[index];
     }
 
+    /// <summary>What the run writes to standard output and standard error (logs, opened URLs).</summary>
+    public static string Logged(Action run)
+    {
+        TextWriter output = Console.Out, error = Console.Error;
+        StringWriter log = new StringWriter();
+        Console.SetOut(log);
+        Console.SetError(log);
+        try { run(); } finally { Console.SetOut(output); Console.SetError(error); }
+        return log.ToString();
+    }
+
     /// <summary>A field of a game object, as the scene sees it.</summary>
     public static T Field<T>(object target, string name)
     {

@@ -59,18 +59,8 @@ public class PurchaseTests
     public void RestoringPurchasesLogsThatThisPlatformDoesNotSupportIt()
     {
         GameRun game = InSettings();
-        TextWriter log = Console.Error;
-        StringWriter captured = new StringWriter();
-        Console.SetError(captured);
-        try
-        {
-            game.Do("tap SettingWindowController.OnClickRemoveAds", "tap RemoveAdsWindowController.OnClickRestoreItem", "wait 2");
-        }
-        finally
-        {
-            Console.SetError(log);
-        }
-        Assert.Contains("RestorePurchases FAIL. Not supported on this platform", captured.ToString());
+        string log = GameRun.Logged(() => game.Do("tap SettingWindowController.OnClickRemoveAds", "tap RemoveAdsWindowController.OnClickRestoreItem", "wait 2"));
+        Assert.Contains("RestorePurchases FAIL. Not supported on this platform", log);
     }
 
     [Fact]

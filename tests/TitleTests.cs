@@ -73,19 +73,9 @@ public class TitleTests
     public void LinksOpenTheUrlsFromTheStringTable()
     {
         GameRun game = new GameRun();
-        TextWriter console = Console.Out;
-        StringWriter opened = new StringWriter();
-        Console.SetOut(opened);
-        try
-        {
-            game.Do("tap TitleManager.OnClickPrivacyPolicy", "tap TitleManager.OnClickMail", "tap TitleManager.OnClickTwitter");
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
-        Assert.Equal("OpenURL: " + StringData.Get(Str.TW_PRIVACY_POLICY_URL) + "\nOpenURL: " + StringData.Get(Str.TW_MAIL_URL)
-            + "\nOpenURL: " + StringData.Get(Str.TW_TWITTER_RALNELIN_URL) + "\n", opened.ToString());
+        string log = GameRun.Logged(() => game.Do("tap TitleManager.OnClickPrivacyPolicy", "tap TitleManager.OnClickMail", "tap TitleManager.OnClickTwitter"));
+        Assert.Matches("OpenURL: " + StringData.Get(Str.TW_PRIVACY_POLICY_URL) + "\n(.*\n)*OpenURL: " + StringData.Get(Str.TW_MAIL_URL)
+            + "\n(.*\n)*OpenURL: " + StringData.Get(Str.TW_TWITTER_RALNELIN_URL) + "\n", log);
     }
 }
 

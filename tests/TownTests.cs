@@ -37,15 +37,6 @@ public class TownTests
         return GameRun.Field<GameObject>(UIManager.GetInstance(), "lockBottomButtonObject").activeSelf;
     }
 
-    static string Logged(Action run)
-    {
-        TextWriter error = Console.Error;
-        StringWriter log = new StringWriter();
-        Console.SetError(log);
-        try { run(); } finally { Console.SetError(error); }
-        return log.ToString();
-    }
-
     // 1. Start and resume
     [Fact]
     public void NewGameShowsMayohAndTheStatusAndResumesAtTheLastFlushedSave()
@@ -125,7 +116,7 @@ public class TownTests
         Town();
         Player.AddDamage(50);
         Go(3, 3, 0);
-        string log = Logged(() =>
+        string log = GameRun.Logged(() =>
         {
             Assert.Contains("TOWN_BAR_FMT_DIALOG_DRINK_FREE", Tap("TownManager.OnClickSelectButton 0"));
             string screen = Yes(3);
@@ -136,7 +127,7 @@ public class TownTests
         });
         Assert.DoesNotContain("interstitial", log);
         Assert.Equal(90, Player.PlayerHp);
-        log = Logged(() => Go(0));
+        log = GameRun.Logged(() => Go(0));
         Assert.Contains("GameAdManager: interstitial", log);
     }
 
