@@ -372,14 +372,4 @@ public static partial class Scenes
         object value = Get(component, field);
         return value as GameObject ?? ((Component)value).gameObject;
     }
-
-    static FieldInfo FieldOf(Component component, string field)
-    {
-        FieldInfo f = null;
-        for (Type t = component.GetType(); f == null && t != null; t = t.BaseType)
-        {
-            f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-        }
-        return f;
-    }
 }

@@ -183,10 +183,16 @@ namespace UnityEngine
             if (go.isActiveSelf == value) return;
             bool wasActive = go.activeInHierarchy;
             go.isActiveSelf = value;
+            ActiveChanged(go, wasActive);
+        }
+
+        // Awake/OnEnable or OnDisable for the subtree whose active state in the hierarchy changed.
+        static void ActiveChanged(GameObject go, bool wasActive)
+        {
             if (go.isTemplate || isBuilding) return;
             bool isActive = go.activeInHierarchy;
-            if (!wasActive && isActive) ForSubtree(go, true, mb => Awaken(mb));
-            else if (wasActive && !isActive) ForSubtree(go, true, Deactivated);
+            if (!wasActive && isActive) ForSubtree(go, mb => Awaken(mb));
+            else if (wasActive && !isActive) ForSubtree(go, Deactivated);
         }
 
         static void Deactivated(MonoBehaviour mb)
@@ -199,9 +205,9 @@ namespace UnityEngine
             }
         }
 
-        // Visits the behaviours of go and its children; with onlyActiveSelf, a child switched off is
-        // skipped with its subtree (its state does not change with its parent's).
-        static void ForSubtree(GameObject go, bool onlyActiveSelf, Action<MonoBehaviour> action)
+        // Visits the behaviours of go and its children; a child switched off is skipped with its
+        // subtree (its state does not change with its parent's).
+        static void ForSubtree(GameObject go, Action<MonoBehaviour> action)
         {
             foreach (Component c in go.components.ToList())
             {
@@ -209,8 +215,8 @@ namespace UnityEngine
             }
             foreach (Transform child in go.transform.children.ToList())
             {
-                if (onlyActiveSelf && !child.gameObject.isActiveSelf) continue;
-                ForSubtree(child.gameObject, onlyActiveSelf, action);
+                if (!child.gameObject.isActiveSelf) continue;
+                ForSubtree(child.gameObject, action);
             }
         }
 
@@ -235,10 +241,7 @@ namespace UnityEngine
         {
             bool wasActive = t.gameObject.activeInHierarchy;
             t.SetParentRaw(newParent);
-            if (t.gameObject.isTemplate || isBuilding) return;
-            bool isActive = t.gameObject.activeInHierarchy;
-            if (!wasActive && isActive) ForSubtree(t.gameObject, true, mb => Awaken(mb));
-            else if (wasActive && !isActive) ForSubtree(t.gameObject, true, Deactivated);
+            ActiveChanged(t.gameObject, wasActive);
         }
 
         // ---- destroy ----
@@ -277,12 +280,7 @@ namespace UnityEngine
             if (c.isDestroyed) return;
             if (c is MonoBehaviour mb)
             {
-                mb.StopAllCoroutines();
-                if (mb.isOnEnableCalled)
-                {
-                    mb.isOnEnableCalled = false;
-                    SendMessage(mb, "OnDisable");
-                }
+                Deactivated(mb);
                 if (mb.isAwoken) SendMessage(mb, "OnDestroy");
                 behaviours.Remove(mb);
             }
@@ -313,7 +311,7 @@ namespace UnityEngine
             else
             {
                 foreach (Component c in created) Fill(c);
-                if (copy.activeInHierarchy) ForSubtree(copy, true, mb => Awaken(mb));
+                if (copy.activeInHierarchy) ForSubtree(copy, mb => Awaken(mb));
             }
             return original is GameObject ? copy : map[original];
         }
