@@ -3,7 +3,7 @@
 //   drag <Class>[#n] <x> <y>         drags that component to that position through its drag handlers
 //   wait <seconds>                   runs frames for that much simulated time
 //   show                             prints each active Text that holds text, as path: text
-//   quit
+//   quit                             quits the application (the saves are written, as Unity does)
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -37,8 +37,9 @@ public class GameHost
         string line;
         while ((line = input.ReadLine()) != null)
         {
-            if (!Exec(line)) break;
+            if (!Exec(line)) return;
         }
+        Engine.Quit();
     }
 
     /// <summary>Runs one command; false after quit.</summary>
@@ -49,6 +50,7 @@ public class GameHost
         switch (words[0])
         {
             case "quit":
+                Engine.Quit();
                 return false;
             case "show":
                 Show();

@@ -445,7 +445,7 @@ public class PlayerData
         coinCount -= coinCount / 2;
     }
 
-    public void AddCrystal(int num, bool isSave = false)
+    public void AddCrystal(int num, bool isSave = true)
     {
         stoneCount += num;
         if (isSave)

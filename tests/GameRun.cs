@@ -38,11 +38,17 @@ public class GameRun
         SaveFolder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", SaveFolder);
         host = new GameHost(output);
-        Restart(seed);
+        Start(seed);
     }
 
     /// <summary>Quits and starts the program again on the same saves.</summary>
     public void Restart(int seed = 1)
+    {
+        Do("quit");
+        Start(seed);
+    }
+
+    void Start(int seed)
     {
         foreach ((FieldInfo f, object value) in initialStatics) f.SetValue(null, value);
         UnityEngine.Random.InitState(seed);

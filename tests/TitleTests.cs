@@ -93,8 +93,6 @@ public class StartModeTests
         Assert.Equal("Town", Scene());
         Assert.True(PreviewLabs.PlayerPrefs.HasKey("Story.PlayerData.TownPlace"));
         Assert.Contains("textMessage: TOWN_MAYOH_DESC", game.Show());
-        // A setting change writes the store to disk.
-        game.Do("tap TownManager.OnClickSetting", "tap SettingWindowController.OnClickFlash False");
 
         game.Restart();
         game.Do("wait 1", "tap TitleManager.OnClickStoyMode", "wait 3");
@@ -109,8 +107,6 @@ public class StartModeTests
         Assert.False(StringData.IsLangJp());
         TitleManager title = game.Find<TitleManager>();
         Assert.Equal(Color.white, GameRun.Field<UnityEngine.UI.Text>(title, "textJapanese").color);
-        game.EnterTown();
-        game.Do("tap TownManager.OnClickSetting", "tap SettingWindowController.OnClickFlash False");
         game.Restart();
         Assert.False(StringData.IsLangJp());
         game.Do("wait 1", "tap TitleManager.OnClickLanguageJapanese");

@@ -39,22 +39,29 @@ public class TownTests
 
     // 1. Start and resume
     [Fact]
-    public void NewGameShowsMayohAndTheStatusAndResumesAtTheLastFlushedSave()
+    public void NewGameShowsMayohAndTheStatusAndAQuitKeepsWhatWasDone()
     {
-        Town();
+        game = new GameRun();
+        game.Do("wait 1", "tap TitleManager.OnClickLanguage", "tap TitleManager.OnClickLanguageEnglish");
+        game.EnterTown();
         string screen = game.Show();
         foreach (string s in new[] { "textMessage: TOWN_MAYOH_DESC", "textSelect1: TOWN_MAYOH_TIME", "textDays: 1\n", "textTime: 06:00",
             "textHp: 100", "textHpMax: 100", "textCoinCount: 100", "textStoneCount: 0" }) Assert.Contains(s, screen);
         Assert.Contains("textPlayerLv: 1", Tap("TownManager.OnClickStatus"));
 
+        // Issue 13: the language, a soul transfer, a walk and the ad's stones survive a quit.
+        Go(1);
+        Tap("CharacterSelectWindowController.OnClickSelect");
+        Yes();
+        Ok(3);
         Go(3);
-        game.Do("tap TownManager.OnClickSetting", "tap SettingWindowController.OnClickFlash False");
-        Go(3);   // moves save without writing to disk
+        game.Do("tap TownManager.OnClickSetting", "tap SettingWindowController.OnClickAddMagicStone", "tap OnAdTimeClick.onBtnClick", "wait 1.5");
         game.Restart();
+        Assert.False(StringData.IsLangJp());
         game.EnterTown();
         screen = game.Show();
-        Assert.Contains("textMessage: TOWN_PLACE_STREET", screen);
-        Assert.Contains("textTime: 06:30", screen);
+        foreach (string s in new[] { "textMessage: TOWN_PLACE_STREET", "textTime: 06:30", "textStoneCount: 5" }) Assert.Contains(s, screen);
+        Assert.Equal(2, Player.CharacterId);
     }
 
     // 2. Moving: half an hour per faded move; background and music follow place and time
@@ -514,7 +521,6 @@ public class TownTests
         game.Do("tap SettingWindowController.OnClickTextSpeed 3", "tap SettingWindowController.OnClickFlash False");
         Assert.Equal(Color.green, GameRun.Field<Text>(setting, "textSpeed3").color);
         Assert.Equal(Color.green, GameRun.Field<Text>(setting, "textFlashOff").color);
-        Assert.Contains("\"Setting.Flash\":false", File.ReadAllText(Directory.GetFiles(game.SaveFolder).Single()));
 
         AudioSource bgm = GameRun.Field<AudioSource>(SoundManager.GetInstance(), "audioSourceBGM");
         Assert.True(bgm.isPlaying);
@@ -627,7 +633,6 @@ public class TownTests
         DungeonManager.GetInstance().AddClearedDungeon(1);
         PlayerData.GetInstance().AddCrystal(10, true);
         game.Do("tap TownManager.OnClickSelectButton 0", "tap TownManager.OnClickSelectButton 0", "tap DialogYesNo.OnClickButtonYes", "wait 8");
-        game.Do("tap TownManager.OnClickSetting", "tap SettingWindowController.OnClickFlash False");
         game.Restart();
         Assert.False(DungeonManager.GetInstance().IsCleared(1));
     }

@@ -590,6 +590,17 @@ namespace UnityEngine
             if (pendingScene != null) LoadSceneNow(pendingScene);
         }
 
+        /// <summary>Quits the application as Unity does: OnApplicationQuit to the active behaviours, then the stores written to disk.</summary>
+        public static void Quit()
+        {
+            foreach (MonoBehaviour mb in behaviours.ToArray())
+            {
+                if (!mb.isDestroyed && mb.isAwoken && mb.gameObject.activeInHierarchy) SendMessage(mb, "OnApplicationQuit");
+            }
+            PlayerPrefs.Save();
+            PreviewLabs.PlayerPrefs.Save();
+        }
+
         /// <summary>Runs frames for the given simulated time.</summary>
         public static void Run(float seconds)
         {
