@@ -953,6 +953,7 @@ public class DungeonController : MonoBehaviour {
 	public void MoveGameOver(string msg , Action action = null) {
 		SetMessage(msg);
 		DisableInput(true);
+		playerData.Save();
 		playerStatus.UpdateStatus();
 		// BGMを一度かき消す
 		soundManager.StopBGM();

@@ -218,6 +218,7 @@ public class HeatGaugeManager : MonoBehaviour {
 		// ゲージとヒート倍率を初期化
 		countGauge = 0;
 		countHeatRate = 1;
+		isHeatMode = false;
 
 		int maxGauge = 7;								// ゲージの最大値(攻撃力の小さい武器は最大値が小さい)
 

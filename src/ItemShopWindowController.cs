@@ -218,6 +218,7 @@ public class ItemShopWindowController : ItemWindowController
 
                 itemManager.AddItem (itemData.ItemID);
                 playerData.Save (true);
+                PlayerStatus.GetInstance().UpdateStatus();
                 string s = StringData.Get(Str.SWC_MSG_ITHANKS);
                 ShowMessage (s, "");
                 ResetSelectCursor (false);

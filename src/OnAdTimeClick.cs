@@ -91,6 +91,7 @@ public class OnAdTimeClick : MonoBehaviour
     private void GetReward()
     {
         PlayerData.GetInstance().AddCrystal(5);
+        PlayerStatus.GetInstance().UpdateStatus();
     }
 
     /**

@@ -183,6 +183,7 @@ public class Purchaser : MonoBehaviour , IStoreListener
         {
             // 購入状態の復元はサポートされていないか、不要です
             Debug.Log("RestorePurchases FAIL. Not supported on this platform. Current = " + Application.platform);
+            CallbackResult(Type.None, false, PurchaseFailureReason.Unknown);
         }
     }
 

@@ -572,6 +572,7 @@ public class QuestWindowController : MonoBehaviour
 
 						if (num >= quest.KeyAmount) {
 							ItemManager.GetInstance().RemoveItemWithCount(quest.KeyItemId, quest.KeyAmount);
+							ItemManager.GetInstance().Save();
 							isCompleted = true;
 						}
 					}
@@ -658,6 +659,7 @@ public class QuestWindowController : MonoBehaviour
 
 				// セーブする
 				PlayerData.GetInstance().Save(true);
+				PlayerStatus.GetInstance().UpdateStatus();
 
 				string text = StringData.Format (Str.QUEST_REWARD_GET, quest.RewardDesc);
 

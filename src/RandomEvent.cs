@@ -791,7 +791,10 @@ public class RandomEvent : MonoBehaviour
         }
         yield return new WaitForSeconds(intervalEvent);
         EndEvent();
-        DisableInput(false);
+        if (!playerData.IsDead())
+        {
+            DisableInput(false);
+        }
     }
 
     // パッド入力受付停止
@@ -964,6 +967,7 @@ public class RandomEvent : MonoBehaviour
         cardManager.ModeType = CardManager.Mode.TreasureOpen;
         dungeonController.CardWaitType = DungeonController.CardWait.TreasureChestOpen;
         DisableInput(false);
+        dungeonController.SetEnableSelectButton(1, false);
     }
 
     public void TreasureUnlock(CardStatus cardStatus)
@@ -1028,7 +1032,10 @@ public class RandomEvent : MonoBehaviour
                 yield return new WaitForSeconds(intervalEvent);
             }
             EndEvent();
-            DisableInput(false);
+            if (!playerData.IsDead())
+            {
+                DisableInput(false);
+            }
         }
     }
     #endregion

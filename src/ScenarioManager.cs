@@ -1034,6 +1034,7 @@ public class ScenarioManager : MonoBehaviour {
 
                     // 所持金を減らす
                     playerData.MinusGold(price);
+                    playerData.Save();
                     SoundManager.GetInstance().PlaySE(SoundManager.SE.Equipping);
                     PlayerStatus.GetInstance().UpdateStatus();
 
@@ -1083,6 +1084,7 @@ public class ScenarioManager : MonoBehaviour {
 
                     // 所持金を減らす
                     playerData.MinusGold(price);
+                    playerData.Save();
                     SoundManager.GetInstance().PlaySE(SoundManager.SE.HpRecoverry);
                     PlayerStatus.GetInstance().UpdateStatus();
 

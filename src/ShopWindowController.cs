@@ -234,8 +234,9 @@ public class ShopWindowController : EquipWindowController
         // the item is added, then both are saved.
         if (playerData.CoinCount >= price) {
             playerData.MinusGold(price);
-            equipManager.AddItem(equipSelect.ItemInfo);
+            equipManager.AddItem(new EquipItemInfo(equipSelect.ItemInfo.EquipData, equipSelect.ItemInfo.PlusAtk, equipSelect.ItemInfo.IsUnknown, equipSelect.ItemInfo.Status));
             playerData.Save(true);
+            PlayerStatus.GetInstance().UpdateStatus();
 
             string message = StringData.Get(Str.SWC_MSG_ITHANKS);
             ShowMessage(message);

@@ -301,6 +301,22 @@ public class BattleTests
         Assert.Equal(0f, bar.fillAmount);
     }
 
+    // Issue 14, 10
+    [Fact]
+    public void HeatModeEndsWithItsBattle()
+    {
+        InDungeon();
+        Fight();
+        HeatGaugeManager heat = HeatGaugeManager.GetInstance();
+        heat.AddGauge(99);
+        game.Do("tap HeatGaugeManager.OnClickHeatButton");
+        Assert.True(heat.IsHeatMode);
+        Monsters.ForEach(m => m.data.MonsterHp = 1);
+        KillAll();
+        Fight();
+        Assert.False(heat.IsHeatMode);
+    }
+
     [Fact]
     public void MonstersPoisonAndParalyseAndThePoisonBitesFromTheNextTurn()
     {

@@ -397,6 +397,7 @@ public class DungeonTests
         Event(RandomEvent.Type.Treasure);
         Assert.Contains("textMessage: TE_TRAP", Choose(0));
         Assert.Contains("textMessage: TE_CLEAR_TRAP_START", Choose(0));
+        Assert.False(GameRun.Field<Text>(Dungeon, "textButton1").transform.parent.GetComponent<Button>().interactable);   // issue 14, 7: the empty slot
         UseFirstEnabledCard();
         game.Do("wait 8");
         Assert.Single(EquipManager.GetInstance().ListItem);
@@ -474,6 +475,38 @@ public class DungeonTests
         Player.AddDamage(1000);
         Quiet();
         Assert.Contains("gameOverWindow/textTitle: GOW_TITLE", Choose(0, 4));
+    }
+
+    // Issue 14, 9: the death is saved, and a new start goes back to the game-over window.
+    [Fact]
+    public void ADeathOutOfBattleOrInItIsKeptAfterAQuit()
+    {
+        Die();
+        game.Restart();
+        game.EnterTown();
+        Assert.Contains("gameOverWindow/textTitle: GOW_TITLE", game.Do("wait 3", "show"));
+
+        Enter();
+        Set(Events, "percentMonster", 100);
+        Choose(0, 4);
+        Player.AddDamage(99);
+        for (int i = 0; i < 12 && !game.Show().Contains("gameOverWindow"); i++) Tap("BattleEvent.OnClickTop", 3);
+        game.Restart();
+        game.EnterTown();
+        Assert.Contains("gameOverWindow/textTitle: GOW_TITLE", game.Do("wait 3", "show"));
+    }
+
+    // Issue 14, 6: a choice tapped while dying is refused, and the revive gives the choices back.
+    [Fact]
+    public void DyingByAFloorTrapKeepsTheChoicesOffUntilTheRevive()
+    {
+        Enter();
+        Player.AddDamage(80);
+        Set(Events, "percentFloorFindStone", 0);
+        Event(RandomEvent.Type.Shining);
+        game.Do("tap DungeonController.OnClickSelection 0", "wait 5.5", "tap DungeonController.OnClickSelection 0", "wait 4");
+        Player.AddCrystal(10);
+        Assert.Contains("textButton1: DM_SELECT_GO", Tap("GameOverWindowController.OnClickResurrection", 3));
     }
 
     [Fact]

@@ -56,11 +56,12 @@ public class PurchaseTests
     }
 
     [Fact]
-    public void RestoringPurchasesLogsThatThisPlatformDoesNotSupportIt()
+    public void RestoringPurchasesIsNotSupportedHereAndTheWindowCanBeLeft()
     {
         GameRun game = InSettings();
         string log = GameRun.Logged(() => game.Do("tap SettingWindowController.OnClickRemoveAds", "tap RemoveAdsWindowController.OnClickRestoreItem", "wait 2"));
         Assert.Contains("RestorePurchases FAIL. Not supported on this platform", log);
+        Assert.DoesNotContain("removeAdsWindow", game.Do("tap DialogOk.OnClickButtonOk", "wait 1", "tap RemoveAdsWindowController.OnClickExit", "wait 1", "show"));
     }
 
     [Fact]
@@ -69,7 +70,7 @@ public class PurchaseTests
         GameRun game = InSettings();
         game.Do("tap SettingWindowController.OnClickAddMagicStone", "tap OnAdTimeClick.onBtnClick", "wait 1.5");
         OnAdTimeClick ad = game.Find<OnAdTimeClick>();
-        Assert.Equal(5, PlayerData.GetInstance().StoneCount);
+        Assert.Contains("textStoneCount: 5", game.Show());
         Assert.Equal("剩余时间：59:59", ad.TimeInfo.text);
         Assert.False(ad.WatchBtn.gameObject.activeSelf);
         game.Do("wait 3600");

@@ -262,8 +262,11 @@ public class TownTests
         Tap("EquipSelect#0.OnClickImage");
         string screen = Tap("ShopWindowController.OnClickBuy");
         Assert.Contains("shopWindow/textMessage: SWC_MSG_ITHANKS", screen);
-        Assert.Equal(90, Player.CoinCount);
+        Assert.Contains("textCoinCount: 90", screen);   // issue 14, 4
         Assert.Equal(1010, Equip.ListItem.Single().Id);
+        Tap("EquipSelect#0.OnClickImage");
+        Tap("ShopWindowController.OnClickBuy");
+        Assert.NotSame(Equip.ListItem[0], Equip.ListItem[1]);   // issue 14, 2: each buy is a piece of its own
         Assert.Contains("textSelect1: TOWN_WEAPON_SHOP_SELECT_1", Tap("ShopWindowController.OnClickExit", 3));
     }
 
@@ -349,9 +352,11 @@ public class TownTests
         string screen = Yes();
         Assert.Contains("textMessage: TOWN_GENERAL_SHOP__IDENTIFY_END", screen);
         Assert.Contains("textSelect1: TOWN_GENERAL_SHOP_SELECT_IDENTIFY", screen);
-        Assert.Equal(60, Player.CoinCount);
         Assert.All(Equip.ListItem, item => Assert.False(item.IsUnknown));
         Assert.Contains("textMessage: TOWN_GENERAL_SHOP__NO_UNKNOWN_ITEM", Tap("TownManager.OnClickSelectButton 0"));
+        game.Restart();
+        game.EnterTown();
+        Assert.Equal(60, Player.CoinCount);   // issue 14, 3
     }
 
     [Fact]
@@ -369,6 +374,8 @@ public class TownTests
         game.Do("tap TownManager.OnClickSelectButton 1", "wait 1");
         Assert.Contains("textMessage: TOWN_ARCHEMY_SHOP__RELEASE_CURSE_END", Yes());
         Assert.False(Equip.ListItem[0].IsCursed);
+        game.Restart();
+        game.EnterTown();
         Assert.Equal(0, Player.CoinCount);
     }
 
@@ -379,9 +386,10 @@ public class TownTests
         Town();
         Go(3, 3, 2, 0);
         Tap("ItemSelect#0.OnClickImage");
-        Assert.Contains("itemShopWindow/textMessage1: SWC_MSG_ITHANKS", Tap("ItemShopWindowController.OnClickBuy"));
+        string screen = Tap("ItemShopWindowController.OnClickBuy");
+        Assert.Contains("itemShopWindow/textMessage1: SWC_MSG_ITHANKS", screen);
         Assert.Equal(1, ItemManager.GetInstance().ListItem.Single());
-        Assert.Equal(90, Player.CoinCount);
+        Assert.Contains("textCoinCount: 90", screen);
         Tap("ItemShopWindowController.OnClickExit", 3);
 
         Assert.Contains("itemWindow/slot0/Text: 2", Go(1));
@@ -470,11 +478,13 @@ public class TownTests
         Assert.Contains("QUEST_REWARD_GET", Ok());
         screen = Ok();
         Assert.True(QuestManager.GetInstance().IsClearedQuest(1));
-        Assert.Equal(50, Player.StoneCount);
-        Assert.Empty(ItemManager.GetInstance().ListItem);
+        Assert.Contains("textStoneCount: 50", screen);
         Assert.Contains("QU002_NAME", screen);
         Assert.DoesNotContain("QU001_NAME", screen);
         Assert.Contains("textSelect1: TOWN_BAR_SELECT_1", Tap("QuestWindowController.OnClickCancel", 2));
+        game.Restart();
+        game.EnterTown();
+        Assert.Empty(ItemManager.GetInstance().ListItem);   // issue 14, 1: the handed-in Potion stays handed in
     }
 
     [Fact]
