@@ -122,6 +122,18 @@ public class GameHost
         return System.Convert.ChangeType(arg, type, CultureInfo.InvariantCulture);
     }
 
+    // The last drawn (hierarchy order) active graphic under t that takes raycasts and holds the point.
+    static GameObject Raycast(Transform t, Vector2 point, GameObject hit)
+    {
+        if (!t.gameObject.activeSelf) return hit;
+        Graphic g = t.GetComponent<Graphic>();
+        Rect r = ((RectTransform)t).rect;
+        RectTransformUtility.ScreenPointToLocalPointInRectangle((RectTransform)t, point, null, out Vector2 p);
+        if (g != null && g.enabled && g.raycastTarget && p.x >= r.x && p.x <= r.x + r.width && p.y >= r.y && p.y <= r.y + r.height) hit = t.gameObject;
+        for (int i = 0; i < t.childCount; i++) hit = Raycast(t.GetChild(i), point, hit);
+        return hit;
+    }
+
     // A pointer pressed on the component, dragged to (x, y) and released there.
     void Drag(string target, float x, float y)
     {
@@ -136,6 +148,17 @@ public class GameHost
         GameObject go = component.gameObject;
         Vector2 start = go.transform.position;
         Vector2 end = new Vector2(x, y);
+        // The pointer goes to the topmost graphic under it that takes raycasts: a cover drawn
+        // above the component catches it.
+        GameObject hit = null;
+        foreach (GameObject root in Engine.Objects.Where(o => o.transform.parent == null)) hit = Raycast(root.transform, start, hit);
+        Transform under = hit != null ? hit.transform : null;
+        while (under != null && under != go.transform) under = under.parent;
+        if (hit != null && under == null)
+        {
+            output.WriteLine(target + " is covered by " + Engine.PathOf(hit));
+            return;
+        }
         PointerEventData eventData = new PointerEventData { position = start, pressPosition = start };
         Engine.Frame(() =>
         {

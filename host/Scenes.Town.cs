@@ -286,7 +286,20 @@ public static partial class Scenes
         {
             Child<Image>(cardScreen, "screen" + i).transform.localPosition = new Vector3((i - 2) * canvasScaler.referenceResolution.x / cardManager.CardMax, 0, 0);
         }
-        Obj(cardManager, "cardGuard").transform.localPosition = cardParent.transform.localPosition;
+        GameObject cardGuard = Obj(cardManager, "cardGuard");
+        cardGuard.transform.localPosition = cardParent.transform.localPosition;
+        // The stone's covers, one over each card (drawn above the hand, so a shown cover catches
+        // the pointer); CardManager shows them two turns apart
+        GameObject[] covers = new GameObject[cardManager.CardMax];
+        for (int i = 0; i < covers.Length; i++)
+        {
+            Image cover = Child<Image>(cardGuard, "cover" + i);
+            cover.rectTransform.sizeDelta = ((RectTransform)cardPrefab.transform).sizeDelta;
+            cover.transform.localPosition = new Vector3((i - 2) * canvasScaler.referenceResolution.x / cardManager.CardMax, 0, 0);
+            covers[i] = cover.gameObject;
+            covers[i].SetActive(false);
+        }
+        Set(cardManager, "listCardGuard", covers);
 
         DungeonScenarioManager dungeonScenario = Child(canvas, "DungeonScenarioManager", typeof(DungeonScenarioManager)).GetComponent<DungeonScenarioManager>();
         Under(dungeonScenario.gameObject, dungeonScenario, "panelScenarioUI");
@@ -301,7 +314,9 @@ public static partial class Scenes
 
     static void EndingScene()
     {
-        Canvas();
+        GameObject canvas = Canvas();
+        // The ending's one button, wired to SceneFadeManager.MoveScene("Title")
+        Label(Child(canvas, "buttonTitle", typeof(Button)), "Text", Str.SETTING_BACK_TITLE);
     }
 
     // A window under parent carrying its controller, closed as the scene starts.

@@ -657,6 +657,57 @@ public class DungeonTests
         Assert.DoesNotContain("RM_MSG_REVIEW", Warp());
     }
 
+    // Issue 15, 1, 7 and 2: PC003's quest unlocks dungeon 13, whose boss plays its end scenario with a
+    // choice, then the ending; the EndingScene's button goes back to the title.
+    [Fact]
+    public void TheLastDungeonsBossEndsInItsScenarioTheEndingAndBackToTheTitle()
+    {
+        game = new GameRun();
+        game.EnterTown();
+        foreach (int c in new[] { 3, 3, 0, 2, 0, 0 }) game.Do("tap TownManager.OnClickSelectButton " + c, "wait 3");
+        game.Do("tap DialogOk.OnClickButtonOk", "wait 3");
+        foreach (int c in new[] { 3, 2, 0 }) game.Do("tap TownManager.OnClickSelectButton " + c, "wait 3");
+        game.Do("tap ItemSelect#1.OnClickImage", "tap ItemShopWindowController.OnClickBuy", "tap ItemShopWindowController.OnClickExit", "wait 3");
+        foreach (int c in new[] { 3, 0, 1 }) game.Do("tap TownManager.OnClickSelectButton " + c, "wait 3");
+        game.Do("tap DialogOk.OnClickButtonOk", "wait 1", "tap DialogOk.OnClickButtonOk", "wait 3", "tap TownManager.OnClickSelectButton 3", "wait 3", "tap TownManager.OnClickSelectButton 3", "wait 3");
+        Assert.Contains("button0/TextName: Dungeon 13", Tap("TownManager.OnClickMove"));
+        game.Do("tap StageSelectWindowController.OnClickDungeon 1", "wait 3", "tap DialogOk.OnClickButtonOk", "wait 1", "tap DialogOk.OnClickButtonOk", "wait 1");
+
+        WalkTo(a => a.Event == DungeonArea.TypeEvent.Boss);
+        Assert.True(Battle.IsInBattle && Battle.IsInLastBossRoom());
+        Battle.ListMonsterInfo[0].data.MonsterHp = 1;
+        string screen = "";
+        for (int i = 0; Battle.IsInBattle && !screen.Contains("panelScenarioUI"); i++) screen = game.Do("drag CardUseCheck#" + i % 5 + " 0 200", "wait 4", "show");
+        Assert.Contains("panelScenarioUI/textMessage: MON502_END_00", screen);
+        Assert.Contains("textSelect2: MON502_ANSWER_01_2", screen);
+        Assert.Contains("panelScenarioUI/textMessage: MON502_END_01", Tap("DungeonScenarioManager.OnClickSelection 0", 2));
+        Tap("DungeonScenarioManager.OnClickSelection 0", 3);
+        for (int i = 0; i < 20 && !game.Show().Contains("ENDING_MAYOH_01"); i++) game.Do("wait 1", "tap DialogOk.OnClickButtonOk");
+        Assert.Contains("Canvas/buttonTitle/Text: SETTING_BACK_TITLE", Tap("TownManager.OnClickSelectButton 0", 3));
+        game.Do("tap SceneFadeManager.MoveScene Title", "wait 2");
+        Assert.Equal("Title", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+    }
+
+    // Issue 15, 6: the stone covers one card per two turns, and a covered card can't be dragged.
+    [Fact]
+    public void TheStoneCoversACardThatThenCannotBeDragged()
+    {
+        Enter();
+        Engine.Frame(() => Battle.BattleEventRaise(DungeonEvent.GetInstance().GetData(1, 0), BattleEvent.EnemyType.Normal, false));
+        game.Do("wait 5");
+        foreach (BattleEvent.MonsterInfo m in Battle.ListMonsterInfo) m.data.MonsterHp = 999;
+        Player.SetStone(true);   // as an Ogre's stone attack
+        CardManager cards = CardManager.GetInstance();
+        for (int turn = 0; turn < 2; turn++)
+        {
+            for (int i = 0; i < 60 && !cards.GetCardStatus(1).GetComponent<CardUseCheck>().enabled; i++) game.Do("wait 0.5");
+            game.Do("drag CardUseCheck#1 0 200");
+            for (int i = 0; i < 60 && !cards.GetCardStatus(1).GetComponent<CardUseCheck>().enabled; i++) game.Do("wait 0.5");
+        }
+        Assert.Equal("CardUseCheck#0 is covered by Canvas/DungeonController/cardGuard/cover0\n", game.Do("drag CardUseCheck#0 0 200"));
+        Assert.Equal("", game.Do("drag CardUseCheck#1 0 200"));
+    }
+
     // Issue 10, 3 and 5
     [Fact]
     public void TheLoggedRandomEventIsTheOneThatStarts()

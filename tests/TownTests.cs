@@ -270,6 +270,46 @@ public class TownTests
         Assert.Contains("textSelect1: TOWN_WEAPON_SHOP_SELECT_1", Tap("ShopWindowController.OnClickExit", 3));
     }
 
+    // Issue 15, 3: both town shops page to a second group.
+    [Fact]
+    public void BothTownShopsPageToASecondGroup()
+    {
+        Town();
+        Assert.Contains("shopWindow/slot3/Text: 10", Go(3, 0, 0));
+        string screen = Tap("ShopWindowController.OnClickGroupRight");
+        Assert.Contains("shopWindow/slot2/Text: 40", screen);
+        Assert.DoesNotContain("shopWindow/slot3/", screen);
+        Tap("ShopWindowController.OnClickExit", 3);
+        Assert.DoesNotContain("itemShopWindow/slot2/", Go(3, 3, 2, 0));
+        Assert.Contains("itemShopWindow/slot3/Text: 100", Tap("ItemShopWindowController.OnClickGroupRight"));
+    }
+
+    // Issue 15, 4: a shield, an accessory and an axe too heavy for a new character, bought in town.
+    [Fact]
+    public void ShieldAccessoryAndATooHeavyAxeAreBoughtAndTreatedApart()
+    {
+        Town();
+        Go(3, 0, 0);
+        game.Do("tap EquipSelect#2.OnClickImage", "tap ShopWindowController.OnClickBuy", "tap EquipSelect#3.OnClickImage", "tap ShopWindowController.OnClickBuy",
+            "tap ShopWindowController.OnClickGroupRight", "tap EquipSelect#2.OnClickImage");
+        Assert.Contains("DialogYesNo(Clone)/textMessage: EWC_DIALOG_BUY_CANT_USE_ITEM", Tap("ShopWindowController.OnClickBuy"));
+        game.Do("tap DialogYesNo.OnClickButtonYes", "wait 1", "tap ShopWindowController.OnClickExit", "wait 3");
+        Assert.Equal(new[] { 9010, 10, 2010 }, Equip.ListItem.Select(i => i.Id));
+
+        Tap("TownManager.OnClickEquip");
+        Tap("EquipSelect#12.OnClickImage");
+        Assert.Contains("equipWindow/textMessage: EWC_FMT_EQUIP_ITEM_WEIGHT_OVER", Tap("EquipWindowController.OnClickEquip"));
+        Assert.Contains("EWC_LABEL_PHYSICAL_BLOCK 5", Tap("EquipSelect#10.OnClickImage"));
+        Assert.Contains("equipWindow/slot1/Text: EWC_WEAPON_NAME_FORMAT EWC_WEAPON_STATUS_TYPE_NORMAL Wooden Shield", Tap("EquipWindowController.OnClickEquip"));
+        Tap("EquipSelect#10.OnClickImage");
+        Assert.Contains("equipWindow/slot2/Text: EWC_WEAPON_NAME_FORMAT EWC_WEAPON_STATUS_TYPE_NORMAL Silver Ring", Tap("EquipWindowController.OnClickEquip"));
+        Tap("TownManager.OnClickEquip");
+
+        Go(1);
+        Tap("EquipSelect#2.OnClickImage");
+        Assert.Contains("equipWindow/textMessage: EWC_CAN_NOT_POWERUP", Tap("EquipWindowController.OnClickPowerUp"));
+    }
+
     [Fact]
     public void WeaponShopRefusesToBuyIntoAFullBag()
     {
@@ -508,6 +548,38 @@ public class TownTests
     }
 
     // 11. The status window
+    // Issue 15, 5 and 1: the material and equipment quests, whose stages are dungeons 6 and 7.
+    [Fact]
+    public void MaterialAndEquipmentQuestsUnlockDungeonsSixAndSevenAndAreHandedIn()
+    {
+        Town();
+        Go(3, 0, 0);
+        game.Do("tap EquipSelect#0.OnClickImage", "tap ShopWindowController.OnClickBuy", "tap ShopWindowController.OnClickExit", "wait 3");
+        Assert.Contains("textQuestName4: QU005_NAME", Go(3, 3, 0, 1));
+        Assert.Contains("textQuestName1: QU006_NAME", Tap("QuestWindowController.OnClickNext"));
+        Tap("QuestWindowController.OnClickButton 0");
+        game.Do("tap QuestWindowController.OnClickAccept", "wait 1", "tap DialogOk.OnClickButtonOk", "wait 2");
+
+        // The hammer in the bag hands in the equipment quest at the next opening of the board.
+        Assert.Contains("QUEST_CLEAR_NORMALFMT QU006_NAME", Go(1));
+        Assert.Contains("QUEST_REWARD_GET QWC_REWARD_ITEM_FMT Seal Charm 1", Ok());
+        Ok();
+        Assert.Empty(Equip.ListItem);
+        Tap("QuestWindowController.OnClickButton 3");
+        game.Do("tap QuestWindowController.OnClickAccept", "wait 1", "tap DialogOk.OnClickButtonOk", "wait 2");
+
+        // A stone from the dungeon hands in the material quest.
+        MaterialManager.GetInstance().AddItem(1, 1);
+        Assert.Contains("QUEST_CLEAR_NORMALFMT QU005_NAME", Go(1));
+        Ok();
+        Ok();
+        Assert.Equal(0, MaterialManager.GetInstance().GetCount(1));
+        Tap("QuestWindowController.OnClickCancel", 2);
+        string screen = Go(3, 3) + Tap("TownManager.OnClickMove");
+        Assert.Contains("button0/TextName: Dungeon 7", screen);
+        Assert.Contains("button1/TextName: Dungeon 6", screen);
+    }
+
     [Fact]
     public void StatusWindowRaisesAStatWhileTheGrowthPointsLast()
     {
