@@ -513,7 +513,7 @@ public class DungeonAreaManager {
 
 			switch ( area.Event ) {
 			// A used rope comes back. A finished room event becomes RopeEnd 30% of the time,
-			// otherwise Nothing. BossEnd stays, so a beaten boss does not return.
+			// otherwise None. BossEnd stays, so a beaten boss does not return.
 			case DungeonArea.TypeEvent.RopeEnd: area.Event = DungeonArea.TypeEvent.Rope; break;
 			case DungeonArea.TypeEvent.RoomEventEnd: area.Event = Probability.DetectFromPercent( 30 ) ? DungeonArea.TypeEvent.RopeEnd : DungeonArea.TypeEvent.None; break;
 			case DungeonArea.TypeEvent.BossEnd: break;

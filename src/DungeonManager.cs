@@ -115,7 +115,7 @@ public class DungeonManager {
 
         // クリア情報を削除
         listCleared.Clear();
-		Save();
+        Save();
 	}
 
 	// クリア済みチェック

@@ -17,6 +17,5 @@ public class Entity_CardData : ScriptableObject{
 		public int	    CardID;		    //カードID 11-15物理 16-20魔法 21-25スキル
 		public string	CardImage;	    //画像ファイル名 (Images/Card/)
 		public int	    CardLevel;	    //レベル 1-5
-		public int	    CardType;	    //効果 CardStatus.Effectの値
 	};
 };

@@ -34,8 +34,13 @@ public class BattleTests
     // and waits for the player's turn.
     void Fight(BattleEvent.EnemyType type = BattleEvent.EnemyType.Normal, int floor = 0, bool isFirstStrike = false)
     {
-        Engine.Frame(() => Battle.BattleEventRaise(DungeonEvent.GetInstance().GetData(1, floor), type, isFirstStrike));
+        Raise(type, floor, isFirstStrike);
         WaitTurn();
+    }
+
+    static void Raise(BattleEvent.EnemyType type, int floor, bool isFirstStrike = false)
+    {
+        Engine.Frame(() => Battle.BattleEventRaise(DungeonEvent.GetInstance().GetData(1, floor), type, isFirstStrike));
     }
 
     static bool IsPlayerTurn()
@@ -164,7 +169,7 @@ public class BattleTests
     public void AFirstStrikeGivesEveryMonsterItsTurnBeforeThePlayer()
     {
         InDungeon();
-        Engine.Frame(() => Battle.BattleEventRaise(DungeonEvent.GetInstance().GetData(1, 0), BattleEvent.EnemyType.Normal, true));
+        Raise(BattleEvent.EnemyType.Normal, 0, true);
         Assert.Equal("BE_FMT_MONSTER_FIRST_ATTACK Goblin", WaitFor("FIRST"));
         Assert.All(Monsters, m => Assert.True(m.data.IsMyTurn()));
         WaitTurn();
@@ -176,7 +181,7 @@ public class BattleTests
     public void ABossFightOpensWithItsScenarioRefusesEscapeAndItsWinClearsTheDungeon()
     {
         InDungeon();
-        Engine.Frame(() => Battle.BattleEventRaise(DungeonEvent.GetInstance().GetData(1, 1), BattleEvent.EnemyType.Boss));
+        Raise(BattleEvent.EnemyType.Boss, 1);
         string screen = game.Do("wait 1", "show");
         Assert.Contains("textMessage: MON502_START", screen);
         Assert.DoesNotContain("panelMonster", screen);
@@ -322,7 +327,7 @@ public class BattleTests
     {
         InDungeon();
         Hand(21, 11, 16, 11, 11);
-        Engine.Frame(() => Battle.BattleEventRaise(DungeonEvent.GetInstance().GetData(1, 0), BattleEvent.EnemyType.Normal, true));
+        Raise(BattleEvent.EnemyType.Normal, 0, true);
         Engine.Frame(() => { Monsters[0].data.ActRate06 = 100; Monsters[1].data.ActRate05 = 100; });   // the slime paralyses, the goblin poisons
         WaitTurn();
         Assert.True(Player.IsPoison && Player.IsParalysis);
@@ -487,7 +492,7 @@ public class BattleTests
         Assert.Contains("textButton1: DM_SELECT_GO", game.Do("wait 2", "show"));
         Assert.False(Battle.IsInBattle);
 
-        Engine.Frame(() => Battle.BattleEventRaise(DungeonEvent.GetInstance().GetData(1, 1), BattleEvent.EnemyType.Boss));
+        Raise(BattleEvent.EnemyType.Boss, 1);
         game.Do("wait 1", "tap DungeonScenarioManager.OnClickSelection 0");
         WaitTurn();
         UseItem(0);

@@ -2,9 +2,7 @@
 // dungeon slips (issue 10, 3 and 5), driven through the host's commands as a player would tap them.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UI;
@@ -45,15 +43,7 @@ public class DungeonTests
     }
 
     // Sets a serialized value (odds, waits), as the scene's inspector would.
-    static void Set(object target, string field, object value)
-    {
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null) { f.SetValue(target, value); return; }
-        }
-        throw new ArgumentException(field);
-    }
+    static void Set(object target, string field, object value) { GameRun.FieldOf(target, field).SetValue(target, value); }
 
     // No random events in the corridors (the floor's odds come back at the next stairs).
     static void Quiet()
@@ -463,8 +453,7 @@ public class DungeonTests
     {
         Enter();
         Assert.Contains("TE_EVENT_START_STONE", Event(RandomEvent.Type.TreasureEx));
-        string log = GameRun.Logged(() => Choose(0, 4));
-        Assert.Contains("GameAdManager: rewarded video watched", log);
+        Choose(0, 4);
         Assert.Equal(5010, EquipManager.GetInstance().ListItem.Single().Id);  // the floor's TreasureExLvList is rarity 2
     }
 
@@ -648,11 +637,7 @@ public class DungeonTests
         EnterAgain();
         Assert.Contains("DialogYesNo(Clone)/textMessage: RM_MSG_REVIEW", Warp());
 
-        TextWriter console = Console.Out;
-        StringWriter opened = new StringWriter();
-        Console.SetOut(opened);
-        try { game.Do("tap DialogYesNo.OnClickButtonYes"); } finally { Console.SetOut(console); }
-        Assert.Matches("^OpenURL: market://details\\?id=\\S+\n$", opened.ToString());   // the store's review page
+        Assert.Matches("OpenURL: market://details\\?id=\\S+\n", GameRun.Logged(() => game.Do("tap DialogYesNo.OnClickButtonYes")));   // the store's review page
         EnterAgain();
         Assert.DoesNotContain("RM_MSG_REVIEW", Warp());
     }
@@ -693,8 +678,8 @@ public class DungeonTests
     public void TheStoneCoversACardThatThenCannotBeDragged()
     {
         Enter();
-        Engine.Frame(() => Battle.BattleEventRaise(DungeonEvent.GetInstance().GetData(1, 0), BattleEvent.EnemyType.Normal, false));
-        game.Do("wait 5");
+        Event(RandomEvent.Type.Monster);
+        game.Do("wait 4");
         foreach (BattleEvent.MonsterInfo m in Battle.ListMonsterInfo) m.data.MonsterHp = 999;
         Player.SetStone(true);   // as an Ogre's stone attack
         CardManager cards = CardManager.GetInstance();

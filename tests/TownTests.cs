@@ -1,6 +1,5 @@
 // The town's jobs (issue 7), each driven through the host's commands as a player would tap them.
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;

@@ -20,12 +20,9 @@ namespace PreviewLabs
 
         public static int GetInt(string key) { return file.GetInt(key, 0); }
         public static int GetInt(string key, int defaultValue) { return file.GetInt(key, defaultValue); }
-        public static float GetFloat(string key) { return file.GetFloat(key, 0f); }
         public static float GetFloat(string key, float defaultValue) { return file.GetFloat(key, defaultValue); }
         public static string GetString(string key) { return file.GetString(key, ""); }
         public static string GetString(string key, string defaultValue) { return file.GetString(key, defaultValue); }
-        public static bool GetBool(string key) { return GetBool(key, false); }
-
         public static bool GetBool(string key, bool defaultValue)
         {
             return file.Values.TryGetValue(key, out object v) && v is bool b ? b : defaultValue;

@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace UnityEngine.Purchasing
 {
-    public enum ProductType { Consumable, NonConsumable, Subscription }
+    public enum ProductType { Consumable, NonConsumable }
 
     public enum PurchaseProcessingResult { Complete, Pending }
 
@@ -41,7 +41,6 @@ namespace UnityEngine.Purchasing
     {
         ProductCollection products { get; }
         void InitiatePurchase(Product product);
-        void InitiatePurchase(string productId);
     }
 
     public class ProductDefinition
@@ -125,8 +124,6 @@ namespace UnityEngine.Purchasing
 
         /// <summary>For tests only: the next purchase is answered paid.</summary>
         public static void PayNextPurchase() { isPayNext = true; }
-
-        public void InitiatePurchase(string productId) { InitiatePurchase(products.WithID(productId)); }
 
         public void InitiatePurchase(Product product)
         {

@@ -555,14 +555,14 @@ namespace UnityEngine
             EndOfFrame();
         }
 
-        // Update through a delegate made once per behaviour: most scripts have an empty Update.
+        // Update through a delegate made once per behaviour.
         static void CallUpdate(MonoBehaviour mb)
         {
             if (!mb.isUpdateResolved)
             {
                 mb.isUpdateResolved = true;
                 MethodInfo m = FindMethod(mb.GetType(), "Update");
-                if (m != null && m.GetParameters().Length == 0 && m.ReturnType == typeof(void) && m.GetMethodBody()?.GetILAsByteArray().Length > 2)
+                if (m != null && m.GetParameters().Length == 0 && m.ReturnType == typeof(void))
                 {
                     mb.updateCall = (Action)Delegate.CreateDelegate(typeof(Action), mb, m);
                 }

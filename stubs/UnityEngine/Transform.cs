@@ -1,12 +1,11 @@
 // Stand-in for the Unity engine: Transform and RectTransform. Every object carries a RectTransform; a
 // position is the parent's position plus the local position scaled by the parent's scale, and a
 // screen point is a position (one canvas at the origin, scale 1).
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal readonly List<Transform> children = new List<Transform>();
         Transform parentTransform;
@@ -15,15 +14,9 @@ namespace UnityEngine
         public Vector3 localScale { get; set; } = Vector3.one;
         public Vector3 localEulerAngles { get; set; }
 
-        public Transform parent
-        {
-            get { return parentTransform; }
-            set { SetParent(value, true); }
-        }
+        public Transform parent { get { return parentTransform; } }
 
         public Transform root { get { return parentTransform == null ? this : parentTransform.root; } }
-
-        public void SetParent(Transform newParent) { SetParent(newParent, true); }
 
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
@@ -40,13 +33,6 @@ namespace UnityEngine
         public int childCount { get { return children.Count; } }
 
         public Transform GetChild(int index) { return children[index]; }
-
-        public void SetAsLastSibling()
-        {
-            if (parentTransform == null) return;
-            parentTransform.children.Remove(this);
-            parentTransform.children.Add(this);
-        }
 
         // A name or a path of names separated by '/', looked up among the children.
         public Transform Find(string path)
@@ -102,8 +88,6 @@ namespace UnityEngine
             Vector3 e = localEulerAngles;
             localEulerAngles = new Vector3((e.x + xAngle) % 360f, (e.y + yAngle) % 360f, (e.z + zAngle) % 360f);
         }
-
-        public IEnumerator GetEnumerator() { return new List<Transform>(children).GetEnumerator(); }
     }
 
     public class RectTransform : Transform
