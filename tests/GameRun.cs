@@ -95,13 +95,5 @@ public class GameRun
     /// <summary>A field of a game object, as the scene sees it.</summary>
     public static T Field<T>(object target, string name) { return (T)FieldOf(target, name).GetValue(target); }
 
-    public static FieldInfo FieldOf(object target, string name)
-    {
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null) return f;
-        }
-        throw new ArgumentException(name);
-    }
+    public static FieldInfo FieldOf(object target, string name) { return Scenes.FieldOf(target, name) ?? throw new ArgumentException(name); }
 }

@@ -590,14 +590,14 @@ namespace UnityEngine
             if (pendingScene != null) LoadSceneNow(pendingScene);
         }
 
-        /// <summary>Quits the application as Unity does: OnApplicationQuit to the active behaviours, then the stores written to disk.</summary>
+        /// <summary>Quits the application as Unity does: OnApplicationQuit to the active behaviours, then the
+        /// PreviewLabs store written to disk (UnityEngine.PlayerPrefs writes each change at once).</summary>
         public static void Quit()
         {
             foreach (MonoBehaviour mb in behaviours.ToArray())
             {
                 if (!mb.isDestroyed && mb.isAwoken && mb.gameObject.activeInHierarchy) SendMessage(mb, "OnApplicationQuit");
             }
-            PlayerPrefs.Save();
             PreviewLabs.PlayerPrefs.Save();
         }
 

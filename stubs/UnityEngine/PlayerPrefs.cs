@@ -13,8 +13,6 @@ namespace UnityEngine
 
         internal static void Reload() { file.Reload(); }
 
-        public static void Save() { file.Save(); }
-
         static void Set(string key, object value)
         {
             file.Values[key] = value;
