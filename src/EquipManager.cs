@@ -686,17 +686,22 @@ public class EquipManager
     // 指定した装備にすると、最大所持重量を超えてしまうかどうか
     public bool IsOverEquipItemWeight(int index, EquipType equipSlotType = EquipType.Max)
     {
-        // 既定値はfalse
-        EquipItemInfo equipItemInfo = GetEquipDataBySlotIndex(index);
+        // The full total after the change is compared, not the difference.
+        return GetTotalWeightByEquip(GetEquipDataBySlotIndex(index), equipSlotType) > playerData.GetAllowableWeight();
+    }
+
+    // 指定した装備にした後の装備の総重量（外れる装備を除く）。装備できない場合は0
+    public float GetTotalWeightByEquip(EquipItemInfo equipItemInfo, EquipType equipSlotType = EquipType.Max)
+    {
         // Nothing changes here. The branches mirror EquipItem to predict the total weight after
         // the same call.
-        if (equipItemInfo == null) return false;
-        if (equipItemInfo.EquipData == null) return false;
+        if (equipItemInfo == null) return 0.0f;
+        if (equipItemInfo.EquipData == null) return 0.0f;
 
         Entity_EquipData.Param equipData = equipItemInfo.EquipData;
         EquipType equipType = GetEquipTypeByEquipItem(equipData.Id);
 
-        if (equipType == EquipType.Max) return false;
+        if (equipType == EquipType.Max) return 0.0f;
         EquipItemInfo weaponEquipItemInfo = GetEquipSlotItem(EquipType.Weapon);
         int currentWeaponId = (weaponEquipItemInfo != null) ? weaponEquipItemInfo.Id : 0;
         Entity_EquipData.Param weaponEquipData = (weaponEquipItemInfo != null) ? weaponEquipItemInfo.EquipData : null;
@@ -728,6 +733,10 @@ public class EquipManager
                     // item. For example, other slots of 30 and a new item of 5 against an
                     // allowance of 32 give 35, so the result is true.
                     increaseWeight = GetTotalOtherSlotWeight(equipSlotType) + equipData.Weight;
+                }
+                else if (isEquipTwoHand)                     // 二手武器：武器と盾を外す
+                {
+                    increaseWeight = GetTotalOtherSlotWeight(EquipType.Shield) - GetWeaponSlotWeight() + equipData.Weight;
                 }
                 else if (isEmptyWeaponSlot)                     // 武器スロットが空
                 {
@@ -784,8 +793,7 @@ public class EquipManager
                 break;
         }
 
-        // The full total after the change is compared, not the difference.
-        return increaseWeight > playerData.GetAllowableWeight();
+        return increaseWeight;
     }
 
     // 装備種別を取得する

@@ -236,9 +236,9 @@ public class EquipWindowController : MonoBehaviour
     private float GetTotalWeightByEquip(EquipItemInfo info)
     {
         Entity_EquipData.Param data = info.EquipData;
-        // 武器と盾は一時置き換えの対象外なので、その部位の重さを差し替える
+        // 武器と盾は一時置き換えの対象外なので、装備時に外れる装備を除いた重さにする
         if (data.IsWeaponSlotItem() || data.IsShieldSlotItem()) {
-            return equipManager.GetTotalOtherSlotWeight(equipManager.GetEquipTypeByEquipItem(data.Id)) + data.Weight;
+            return equipManager.GetTotalWeightByEquip(info);
         }
         equipManager.ReplaceTempEquipItem(info);
         float weight = equipManager.GetTotalEquipWeight();

@@ -309,6 +309,26 @@ public class TownTests
         Assert.Contains("equipWindow/textMessage: EWC_CAN_NOT_POWERUP", Tap("EquipWindowController.OnClickPowerUp"));
     }
 
+    // Issue 19: what EquipItem takes off the other hand leaves the weight that the window checks.
+    [Fact]
+    public void AShieldBesideTheTwoHandedAxeTakesItOffAndOnlyATrueOverweightIsRefused()
+    {
+        Town();
+        Equip.AddTestItem(1010);
+        Equip.AddTestItem(2010);
+        Equip.AddTestItem(9010);
+        Tap("TownManager.OnClickEquip");
+        game.Do("tap EquipSelect#10.OnClickImage", "tap EquipWindowController.OnClickEquip");
+        Assert.Contains("EWC_FMT_PARAM_OVER_WEIGHT 27 20", Tap("EquipSelect#10.OnClickImage"));
+        Assert.Contains("equipWindow/textMessage: EWC_FMT_EQUIP_ITEM_WEIGHT_OVER", Tap("EquipWindowController.OnClickEquip"));
+
+        Player.PlusStr(7);
+        game.Do("tap EquipSelect#10.OnClickImage", "tap EquipWindowController.OnClickEquip", "tap EquipSelect#11.OnClickImage");
+        Assert.Contains("equipWindow/slot1/Text: EWC_WEAPON_NAME_FORMAT EWC_WEAPON_STATUS_TYPE_NORMAL Wooden Shield", Tap("EquipWindowController.OnClickEquip"));
+        Assert.Null(Equip.GetEquipSlotItem(EquipManager.EquipType.Weapon));
+        Assert.Equal(new[] { 1010, 2010 }, Equip.ListItem.Select(i => i.Id));
+    }
+
     [Fact]
     public void WeaponShopRefusesToBuyIntoAFullBag()
     {
