@@ -1567,6 +1567,7 @@ public class BattleEvent : MonoBehaviour {
                 soundManager.PlaySE(SoundManager.SE.SoulTransfer, true);
                 SetMessage(msg, true);
                 playerStatus.UpdateStatus();
+                Save();
                 DelayGameOver();
                 yield break;
             }

@@ -342,6 +342,21 @@ public class BattleTests
         Assert.Equal(95, Player.PlayerHp);
     }
 
+    // Issue 22: a death by poison at the start of the player's turn is saved like any other.
+    [Fact]
+    public void ADeathByPoisonAtTheTurnsStartIsKeptAfterAQuit()
+    {
+        InDungeon();
+        Raise(BattleEvent.EnemyType.Normal, 0, true);
+        Engine.Frame(() => Monsters.ForEach(m => m.data.ActRate05 = 100));
+        WaitTurn();
+        Player.AddDamage(95);
+        Assert.Contains("gameOverWindow/textTitle: GOW_TITLE", game.Do("tap BattleEvent.OnClickTop", "wait 8", "show"));
+        game.Restart();
+        game.EnterTown();
+        Assert.Contains("gameOverWindow/textTitle: GOW_TITLE", game.Do("wait 3", "show"));
+    }
+
     // 9. The battle tutorial (dungeon 17), offered at the training ground: every phase runs in turn
     [Fact]
     public void TheBattleTutorialRunsEveryLessonAndEndsAtTheTrainingGround()
