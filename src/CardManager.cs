@@ -233,8 +233,7 @@ public class CardManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Stores the ids in slot order as one string. The flush happens before the show-screen flag is
-    /// written, so that flag reaches disk only on a later flush.
+    /// Stores the ids in slot order as one string, and the show-screen flag, before the flush.
     /// </summary>
     public void Save(bool isFlush = false,bool isJapanStageReplace =true)
     {
@@ -245,11 +244,10 @@ public class CardManager : MonoBehaviour
         }
 
         PreviewLabs.PlayerPrefs.SetString(GetKey(KEY_LIST_CARD_ID), Lib.GetStringByIntList(this.listWorkSave));
+        PreviewLabs.PlayerPrefs.SetInt(GetKey(KEY_IS_SHOW_CARD_SCREEN), Lib.GetIntValueByBool(IsShowCardScreen()));
         if(isFlush ==true){
             PreviewLabs.PlayerPrefs.Save();
         }
-
-        PreviewLabs.PlayerPrefs.SetInt(GetKey(KEY_IS_SHOW_CARD_SCREEN), Lib.GetIntValueByBool(IsShowCardScreen()));
     }
 
     public static void ResetJapanStageData()
@@ -279,11 +277,11 @@ public class CardManager : MonoBehaviour
 
         // V122 11/7.
         if(PreviewLabs.PlayerPrefs.HasKey(KEY_LIST_CARD_ID+BACKUP_SUFFIX) ==false){
-            PreviewLabs.PlayerPrefs.SetString(KEY_LIST_CARD_ID,  UnityEngine.PlayerPrefs.GetString(KEY_LIST_CARD_ID + BACKUP_SUFFIX));
-            PreviewLabs.PlayerPrefs.SetInt(KEY_IS_SHOW_CARD_SCREEN,  UnityEngine.PlayerPrefs.GetInt(KEY_IS_SHOW_CARD_SCREEN + BACKUP_SUFFIX));
+            PreviewLabs.PlayerPrefs.SetString(GetKey(KEY_LIST_CARD_ID),  UnityEngine.PlayerPrefs.GetString(KEY_LIST_CARD_ID + BACKUP_SUFFIX));
+            PreviewLabs.PlayerPrefs.SetInt(GetKey(KEY_IS_SHOW_CARD_SCREEN),  UnityEngine.PlayerPrefs.GetInt(KEY_IS_SHOW_CARD_SCREEN + BACKUP_SUFFIX));
         }else{
-            PreviewLabs.PlayerPrefs.SetString(KEY_LIST_CARD_ID,  PreviewLabs.PlayerPrefs.GetString(KEY_LIST_CARD_ID + BACKUP_SUFFIX));
-            PreviewLabs.PlayerPrefs.SetInt(KEY_IS_SHOW_CARD_SCREEN,  PreviewLabs.PlayerPrefs.GetInt(KEY_IS_SHOW_CARD_SCREEN + BACKUP_SUFFIX));
+            PreviewLabs.PlayerPrefs.SetString(GetKey(KEY_LIST_CARD_ID),  PreviewLabs.PlayerPrefs.GetString(KEY_LIST_CARD_ID + BACKUP_SUFFIX));
+            PreviewLabs.PlayerPrefs.SetInt(GetKey(KEY_IS_SHOW_CARD_SCREEN),  PreviewLabs.PlayerPrefs.GetInt(KEY_IS_SHOW_CARD_SCREEN + BACKUP_SUFFIX));
         }
 
         // Blanking the backup lets the next Backup call write a new one.
@@ -297,14 +295,15 @@ public class CardManager : MonoBehaviour
         string strListCardId = "";
 
         // When the buffered store has no flag but Unity's PlayerPrefs does, the old values are
-        // read and Save copies the current hand into the buffered store under the prefixed keys.
-        if(PreviewLabs.PlayerPrefs.HasKey(KEY_IS_SHOW_CARD_SCREEN) ==false){
+        // read and copied into the buffered store under the prefixed keys.
+        if(PreviewLabs.PlayerPrefs.HasKey(GetKey(KEY_IS_SHOW_CARD_SCREEN)) ==false){
 
 
             if(UnityEngine.PlayerPrefs.HasKey(KEY_IS_SHOW_CARD_SCREEN) ==true){
                 isShowCardScreen = Lib.IsFlagByInt(UnityEngine.PlayerPrefs.GetInt(KEY_IS_SHOW_CARD_SCREEN, 1));
                 strListCardId = UnityEngine.PlayerPrefs.GetString(KEY_LIST_CARD_ID, "");
-                Save(false, false);
+                PreviewLabs.PlayerPrefs.SetInt(GetKey(KEY_IS_SHOW_CARD_SCREEN), Lib.GetIntValueByBool(isShowCardScreen));
+                PreviewLabs.PlayerPrefs.SetString(GetKey(KEY_LIST_CARD_ID), strListCardId);
             }
         }
 

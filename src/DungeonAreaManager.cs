@@ -167,8 +167,9 @@ public class DungeonAreaManager {
 			return;
 		}
 
-		// A failed Load may have left a partial list.
+		// A failed Load may have left a partial list, and another dungeon's marker.
 		listDungeonArea.Clear();
+		markerIndex = -1;
 
 		// Indexes restart once per dungeon, not per floor, so they stay unique across all floors.
 		InitCurrentIndex();
@@ -242,6 +243,10 @@ public class DungeonAreaManager {
 		// 各行き止まりに、経路を生成
 		var deadEndRouteList = new List< List< DungeonArea > >();
 		var terminalAreaList = new List< DungeonArea >();
+		if ( remainAreaNum == 0 && !IsMaxFloor( floor ) ) {
+			// 一本道なら、その行き止まりを下り階段にする
+			terminalAreaList.Add( listDungeonArea[ listDungeonArea.Count - 1 ] );
+		}
 		for ( int loop = 0; loop < DeadEndNum; ++loop ) {
 			if ( remainAreaNum == 0 ) {
 				break;

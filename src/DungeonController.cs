@@ -657,10 +657,10 @@ public class DungeonController : MonoBehaviour {
 		count += cmdSet3 == null ? 0 : 1;
 		count += cmdSet4 == null ? 0 : 1;
 
-		// Three commands fill slots 1-3 with button 1 drawn wide; four commands fill all slots
-		// with button 3 drawn wide; one or two commands use buttons 1 and 3 only, with 2 and 4
-		// hidden.
-		bool doRepace13 = count == 3;
+		// Three commands fill slots 1-3 with button 1 drawn as ChoiceBtn_L; four commands fill
+		// all slots with buttons 1 and 3 drawn so; one or two commands use buttons 1 and 3 only,
+		// with 2 and 4 hidden.
+		bool doRepace13 = count >= 3;
 		bool doRepace24 = count == 4;
 
 		GetButton(textButton2).gameObject.SetActive(doRepace13);

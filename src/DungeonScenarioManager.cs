@@ -476,6 +476,7 @@ public class DungeonScenarioManager : MonoBehaviour
         if(this.isLockButton) return;
         this.isLockButton = true;
 
+        ClearSelection();
         this.SelectJump(index);
     }
 }

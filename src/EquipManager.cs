@@ -570,11 +570,17 @@ public class EquipManager
                         ShowDialogCursedItem();
                         return false;
                     }
+                    if (isEmptyWeaponSlot == false && isEmptyShieldSlot == false && GetCountEmptySlot() < 1)
+                    {
+                        // 外した盾を戻す空きがない
+                        DialogOk.Show(0, null, Str.EWC_ERROR_EQUIP_FULL);
+                        return false;
+                    }
                     // 武器スロットに装備する
                     SetEquipSlotItem(equipType, equipItemInfo);
                     ReplaceItem(index, replaceEquipItemInfo);       // 入れ替え
                     // The shield is force-removed after the weapon is set. It is appended through
-                    // AddItem, which adds only while the inventory is below maxItemCount.
+                    // AddItem, which has room: a free place was asked for above.
                     if (isEmptyShieldSlot == false)
                     {
                         // 盾を外す
@@ -590,6 +596,18 @@ public class EquipManager
                 }
                 else if (IsCanEquipWithTwoHand(equipItemInfo))
                 {
+                    if (isEmptyShieldSlot == false && shieldEquipItemInfo.IsCursed)
+                    {
+                        // 外せない
+                        ShowDialogCursedItem();
+                        return false;
+                    }
+                    if (isEmptyWeaponSlot == false && isEmptyShieldSlot == false && GetCountEmptySlot() < 1)
+                    {
+                        // 外した盾を戻す空きがない
+                        DialogOk.Show(0, null, Str.EWC_ERROR_EQUIP_FULL);
+                        return false;
+                    }
                     if (isEmptyWeaponSlot && isEmptyShieldSlot)
                     {
                         // 武器も盾も装備してない
@@ -631,15 +649,28 @@ public class EquipManager
                         AddItem(removeData2);
                     }
                 }
+                else
+                {
+                    // 筋力が足りず装備できない
+                    return false;
+                }
                 break;
             case EquipType.Shield:
 
-                // Equipping a shield beside a two-handed weapon takes that weapon off, so a cursed
-                // two-hander blocks the shield.
-                if (isTwoHand && weaponEquipItemInfo.IsCursed)
+                // Equipping a shield beside a two-handed weapon, or one too heavy to hold with it,
+                // takes that weapon off, so a cursed weapon blocks the shield, and so does a full
+                // inventory when the old shield takes the new one's place.
+                bool isRemoveWeapon = isEmptyWeaponSlot == false && (isTwoHand || GetWeaponSlotWeight() + equipData.Weight > playerData.PlayerStr);
+                if (isRemoveWeapon && weaponEquipItemInfo.IsCursed)
                 {
                     // 外せない
                     ShowDialogCursedItem();
+                    return false;
+                }
+                if (isRemoveWeapon && isEmptyShieldSlot == false && GetCountEmptySlot() < 1)
+                {
+                    // 外した武器を戻す空きがない
+                    DialogOk.Show(0, null, Str.EWC_ERROR_EQUIP_FULL);
                     return false;
                 }
                 // 盾スロットに装備する
@@ -741,7 +772,7 @@ public class EquipManager
                 else if (isEmptyWeaponSlot)                     // 武器スロットが空
                 {
                     increaseWeight = GetTotalOtherSlotWeight(equipType) + equipData.Weight;
-                    if (isEmptyShieldSlot == false)
+                    if (isEmptyShieldSlot == false && IsCanEquipWeaponWithWeaponSlot(equipItemInfo) == false)
                     {
                         // 盾スロットの重さを減算する
                         increaseWeight -= GetShieldSlotWeight();

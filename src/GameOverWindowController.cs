@@ -159,6 +159,7 @@ public class GameOverWindowController : MonoBehaviour
                     }
                 }
             }
+            canvasGroup.alpha = isFadeIn ? 1f : 0f;
         }
         // Without a CanvasGroup there is no fade, and a close deactivates the object at once.
         if (!isFadeIn) {

@@ -637,6 +637,14 @@ public class RandomEvent : MonoBehaviour
     IEnumerator DoDeadmanHealStart(bool isPay)
     {
         DisableInput(true);
+        if (isPay && playerData.CoinCount < GetInnPrice())
+        {
+            dungeonController.SetMessage(StringData.Get(Str.RE_POWERUP_NO_MONEY));
+            yield return new WaitForSeconds(intervalEvent);
+            EndEvent();
+            DisableInput(false);
+            yield break;
+        }
         if (isPay)
         {
             playerData.MinusGold(GetInnPrice());

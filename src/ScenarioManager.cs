@@ -125,12 +125,10 @@ public class ScenarioManager : MonoBehaviour {
         // Jump rely on this. An id at or past the sheet size yields null.
         Entity_ScenarioData.Param data = GetScenarioData(currentScenerioId++);
 
-        if (isDebugPrint) {
+        if (isDebugPrint && data != null) {
             Debug.LogFormat("ExecCommand: line:{1} command:{0}",
                 data.Command, currentScenerioId - 1);
         }
-        // Null is checked after the debug log reads data.Command, so an out-of-range id with
-        // isDebugPrint on fails in the log call before reaching this check.
         if (data == null) {
             return;
         }

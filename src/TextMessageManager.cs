@@ -34,6 +34,9 @@ public class TextMessageManager : MonoBehaviour
 	private bool isForceEnd					= false;
 	/** テキストエフェクトの強制終了 */
 	private bool isStopStartTextEffect		= false;
+	/** 最後に始めたテキストエフェクトの番号と表示先 */
+	private int countTextEffect				= 0;
+	private Text textLastEffect				= null;
 
 	/// <summary>
 	/// Looks the manager up by the scene object name "UIMamager" on every call, so renaming that
@@ -125,7 +128,10 @@ public class TextMessageManager : MonoBehaviour
 		}
 
 		// Raised for three ticks so an effect already running breaks out at its next character and
-		// leaves the lock alone; cleared afterwards so this run can proceed.
+		// leaves the lock alone; cleared afterwards so this run can proceed. An effect still in
+		// this wait when a newer one starts on the same text breaks out by its number.
+		int effectNo = ++countTextEffect;
+		textLastEffect = text;
 		isForceEnd = true;
 		yield return new WaitForSeconds(intervalTextEffectLocal * 3);
 		isForceEnd = false;
@@ -149,7 +155,7 @@ public class TextMessageManager : MonoBehaviour
 
 		for(int i = 0; i < max; ++i)
 		{
-			if(isForceEnd)
+			if(isForceEnd || (effectNo != countTextEffect && text == textLastEffect))
 			{
 				break;
 			}
@@ -171,7 +177,8 @@ public class TextMessageManager : MonoBehaviour
 
 					if(isNeedInverseSkipTick)
 					{
-						i = tagPos;
+						i = tagPos - 1;
+						isAddLocal = true;
 						break;
 					}
 
@@ -179,8 +186,8 @@ public class TextMessageManager : MonoBehaviour
 
 					if('>' == ch)
 					{
-						// The outer loop resumes on the character after '>', which is appended
-						// normally below.
+						// The outer loop resumes on the character after '>', so a tag that follows
+						// at once is read as a tag too.
 						isNeedInverseSkipTick = true;
 
 						// 文字列の終わりに来てた場合
@@ -226,7 +233,7 @@ public class TextMessageManager : MonoBehaviour
 		}
 
 		// A forced end leaves the lock to the effect that replaced this one.
-		if(!isForceEnd)
+		if(effectNo == countTextEffect)
 		{
 			SetEnableLock(false);
 		}
@@ -248,8 +255,7 @@ public class TextMessageManager : MonoBehaviour
 			}
 		}
 
-		// Returns 0 when not found, not -1.
-		return 0;
+		return -1;
 	}
 
 	/// <summary>
@@ -259,9 +265,10 @@ public class TextMessageManager : MonoBehaviour
 	private string FindCloseTag(string msg, int startIndex)
 	{
 		int start = this.GetFindIndex(msg, '<', startIndex);
-		int end = this.GetFindIndex(msg, '>', start);
+		int end = (start < 0) ? -1 : this.GetFindIndex(msg, '>', start);
 
-		return msg.Substring(start, end - start + 1);
+		// No further tag gives nothing to close with.
+		return (end < 0) ? "" : msg.Substring(start, end - start + 1);
 	}
 
 	private void SetEnableLock(bool isLock)

@@ -193,9 +193,9 @@ public class TownData
             Str.TOWN_PLACE_TRAINING,
             new TownData.ChoiceData[]{
                 new TownData.ChoiceData(Str.TOWN_TRAINING_SELECT_1, TownData.Event.Training, Place.TrainingGround),
-                new TownData.ChoiceData(Str.TOWN_TRAINING_SELECT_1, TownData.Event.Tournament, Place.TrainingGround),
-                new TownData.ChoiceData(Str.TOWN_TRAINING_SELECT_1, TownData.Event.FindPeople, Place.TrainingGround),
-                new TownData.ChoiceData(Str.TOWN_TRAINING_SELECT_1, TownData.Event.Talk, Place.TrainingGround),
+                new TownData.ChoiceData(Str.TOWN_TRAINING_SELECT_2, TownData.Event.Tournament, Place.TrainingGround),
+                new TownData.ChoiceData(Str.TOWN_TRAINING_SELECT_3, TownData.Event.FindPeople, Place.TrainingGround),
+                new TownData.ChoiceData(Str.TOWN_TRAINING_SELECT_4, TownData.Event.Talk, Place.TrainingGround),
             }
         ),
         new TownData(

@@ -435,6 +435,7 @@ public class TownManager : MonoBehaviour {
 	}
 	// ウィンドウアイコンの切替
 	private void ChangeButtonSprite(Button button, bool isClose) {
+		if(button == null) return;	// クエストウィンドウにはボタンがない
 		button.image.sprite = GetButtonSprite(button, isClose);
 	}
 

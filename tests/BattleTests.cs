@@ -370,6 +370,7 @@ public class BattleTests
         {
             game.Do("tap TownManager.OnClickSelectButton 1", "wait 4");
             Assert.Equal("Dummy", Monsters.Single().data.Name);
+            Assert.Equal("TUTORIAL_003", Message);   // issue 26, 16: not the spawn message begun just before
             for (int i = 0; i < 40 && tutorial.phase != TutorialController.Phase.Completed; i++)
             {
                 switch (tutorial.phase)

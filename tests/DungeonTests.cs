@@ -20,10 +20,10 @@ public class DungeonTests
     static TreasureEvent Chest { get { return Dungeon.GetComponent<TreasureEvent>(); } }
 
     // A new game, dungeon 1 unlocked, entered from the Street's stage select (first-time popups closed).
-    void Enter(int seed = 1)
+    void Enter(int seed = 1, string mode = "OnClickStoyMode")
     {
         game = new GameRun(seed);
-        game.EnterTown();
+        game.EnterTown(mode);
         DungeonManager.GetInstance().AddDungeon(1);
         game.Do("tap TownManager.OnClickSelectButton 3", "wait 3");
         EnterAgain();
@@ -231,6 +231,13 @@ public class DungeonTests
         Assert.Equal("listImageMarkerIcon2", MarkerIcon());   // Forward
         WalkTo(a => a.Area == DungeonArea.TypeArea.Spring);
         Assert.Equal("listImageMarkerIcon3", MarkerIcon());   // Back
+
+        // Issue 26, 14: outside story mode each entry is a new layout, with no marker from before.
+        Enter(mode: "OnClickChallengeMode");
+        game.Do("tap DungeonController.OnClickMarkerButton", "wait 1", "tap DialogYesNo.OnClickButtonYes");
+        game.Do("tap DungeonController.OnClickSelection 2", "wait 0.5", "tap DialogYesNo.OnClickButtonYes", "wait 3");
+        EnterAgain();
+        Assert.Equal(-1, PreviewLabs.PlayerPrefs.GetInt("Challenge.DungeonAreaManager.markarIndex.01"));
     }
 
     // 3. Random events
@@ -274,6 +281,13 @@ public class DungeonTests
         Event(RandomEvent.Type.Heal);
         Choose(0);
         Assert.Contains("textMessage: RE_HEAL_FAILURE", Choose(1, 3));
+        Assert.Equal((50, 25), (Player.PlayerHp, Player.CoinCount));
+        game.Do("wait 2");
+
+        // Issue 26, 8: gold enough for the healer to come but short of the price is refused.
+        Event(RandomEvent.Type.Heal);
+        Choose(0);
+        Assert.Contains("textMessage: RE_POWERUP_NO_MONEY", Choose(0));
         Assert.Equal((50, 25), (Player.PlayerHp, Player.CoinCount));
     }
 
@@ -608,6 +622,18 @@ public class DungeonTests
         Assert.True(Battle.IsInBattle);
         Assert.Equal(monsters, Monsters());
         Assert.Contains("messageWindow/textMessage: BE_FMT_MONSTER_WAITING", game.Show());
+    }
+
+    // Issue 26, 2: a hand that an older version kept in Unity's store is dealt at the first start.
+    [Fact]
+    public void AHandKeptByAnOlderVersionIsDealtAtTheFirstStart()
+    {
+        game = new GameRun();
+        UnityEngine.PlayerPrefs.SetInt("CardManager.IsShowCardScreen", 1);
+        UnityEngine.PlayerPrefs.SetString("CardManager.ListCardId", "11,12,16,17,21");
+        game.EnterTown();
+        CardManager cards = CardManager.GetInstance();
+        Assert.Equal(new[] { 11, 12, 16, 17, 21 }, Enumerable.Range(0, cards.CardMax).Select(i => cards.GetCardStatus(i).CardID));
     }
 
     // Issue 9, 5: the review prompt after the warp out of a beaten boss's room

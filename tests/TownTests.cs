@@ -329,6 +329,41 @@ public class TownTests
         Assert.Equal(new[] { 1010, 2010 }, Equip.ListItem.Select(i => i.Id));
     }
 
+    // Issue 26, 15 and 19-21: a change that would take the other hand's piece off keeps it when
+    // it is cursed or the bag has no place for it; the window counts a shield that stays.
+    [Fact]
+    public void TheOtherHandsPieceStaysWhenItIsCursedOrTheBagIsFull()
+    {
+        foreach (int cursed in new[] { 9010, 5010 })
+        {
+            Town();
+            Player.PlusStr(-4);
+            Player.PlusVit(-5);   // STR 6, weight 11: the sword needs both hands beside the shield
+            Equip.AddTestItem(cursed, false, EquipItemInfo.StatusType.Cursed);
+            Equip.AddTestItem(cursed == 9010 ? 5010 : 9010);
+            Equip.AddTestItem(1010);
+            Tap("TownManager.OnClickEquip");
+            game.Do("tap EquipSelect#10.OnClickImage", "tap EquipWindowController.OnClickEquip", "tap DialogOk.OnClickButtonOk", "wait 1");
+            if (cursed == 9010) Assert.Contains("EWC_FMT_PARAM_OVER_WEIGHT 12 11", Tap("EquipSelect#11.OnClickImage"));
+            Tap("EquipSelect#10.OnClickImage");
+            Assert.Contains("DialogOk(Clone)/textMessage: EWC_MSG_CANNOT_REMOVE_BY_CURSED", Tap("EquipWindowController.OnClickEquip"));
+            Assert.Equal(cursed, Equip.GetEquipSlotItem(cursed == 9010 ? EquipManager.EquipType.Shield : EquipManager.EquipType.Weapon).Id);
+            Assert.Equal(2, Equip.ListItem.Count);
+        }
+
+        Town();
+        Player.PlusStr(7);
+        foreach (int id in new[] { 1010, 9010, 2010, 1010, 1010, 1010, 1010, 1010, 1010, 1010 }) Equip.AddTestItem(id);
+        Tap("TownManager.OnClickEquip");
+        game.Do("tap EquipSelect#10.OnClickImage", "tap EquipWindowController.OnClickEquip", "tap EquipSelect#10.OnClickImage", "tap EquipWindowController.OnClickEquip");
+        Equip.AddTestItem(1010);
+        Equip.AddTestItem(1010);
+        game.Do("tap TownManager.OnClickEquip", "tap TownManager.OnClickEquip", "tap EquipSelect#10.OnClickImage");
+        Assert.Contains("DialogOk(Clone)/textMessage: EWC_ERROR_EQUIP_FULL", Tap("EquipWindowController.OnClickEquip"));
+        Assert.Equal(9010, Equip.GetEquipSlotItem(EquipManager.EquipType.Shield).Id);
+        Assert.Equal(Equip.MaxItemCount, Equip.ListItem.Count);
+    }
+
     [Fact]
     public void WeaponShopRefusesToBuyIntoAFullBag()
     {
