@@ -564,23 +564,15 @@ public class EquipManager
                 }
                 else if (isEquipTwoHand)                     // 二手武器
                 {
-                    if (isEmptyShieldSlot == false && shieldEquipItemInfo.IsCursed)
+                    if (IsCanRemoveShieldForTwoHand() == false)
                     {
-                        // 外せない
-                        ShowDialogCursedItem();
-                        return false;
-                    }
-                    if (isEmptyWeaponSlot == false && isEmptyShieldSlot == false && GetCountEmptySlot() < 1)
-                    {
-                        // 外した盾を戻す空きがない
-                        DialogOk.Show(0, null, Str.EWC_ERROR_EQUIP_FULL);
                         return false;
                     }
                     // 武器スロットに装備する
                     SetEquipSlotItem(equipType, equipItemInfo);
                     ReplaceItem(index, replaceEquipItemInfo);       // 入れ替え
                     // The shield is force-removed after the weapon is set. It is appended through
-                    // AddItem, which has room: a free place was asked for above.
+                    // AddItem, which has room: IsCanRemoveShieldForTwoHand asked for a free place.
                     if (isEmptyShieldSlot == false)
                     {
                         // 盾を外す
@@ -596,16 +588,8 @@ public class EquipManager
                 }
                 else if (IsCanEquipWithTwoHand(equipItemInfo))
                 {
-                    if (isEmptyShieldSlot == false && shieldEquipItemInfo.IsCursed)
+                    if (IsCanRemoveShieldForTwoHand() == false)
                     {
-                        // 外せない
-                        ShowDialogCursedItem();
-                        return false;
-                    }
-                    if (isEmptyWeaponSlot == false && isEmptyShieldSlot == false && GetCountEmptySlot() < 1)
-                    {
-                        // 外した盾を戻す空きがない
-                        DialogOk.Show(0, null, Str.EWC_ERROR_EQUIP_FULL);
                         return false;
                     }
                     if (isEmptyWeaponSlot && isEmptyShieldSlot)
@@ -706,6 +690,27 @@ public class EquipManager
         return true;
     }
 
+
+    // 両手で持つために盾を外せるか。呪われているか、外した盾を戻す空きがなければダイアログを出してfalse
+    private bool IsCanRemoveShieldForTwoHand()
+    {
+        EquipItemInfo shieldEquipItemInfo = GetEquipSlotItem(EquipType.Shield);
+        if (shieldEquipItemInfo == null) return true;
+        if (shieldEquipItemInfo.IsCursed)
+        {
+            // 外せない
+            ShowDialogCursedItem();
+            return false;
+        }
+        // 武器が空なら外した盾はその武器の場所に入る
+        if (isEmptyEquipSlot(EquipType.Weapon) == false && GetCountEmptySlot() < 1)
+        {
+            // 外した盾を戻す空きがない
+            DialogOk.Show(0, null, Str.EWC_ERROR_EQUIP_FULL);
+            return false;
+        }
+        return true;
+    }
 
     //外せないダイアログを表示
     public void ShowDialogCursedItem()
