@@ -1,4 +1,4 @@
-// The battle's jobs (issue 8 jobs 5, 6 and 9, issue 9 job 2's boost, issue 10 slips 1 and 2), each
+// The battle's jobs, the growth boost and the rules they rest on, each
 // driven through the host's commands: cards are dragged onto the monsters (y = 200 is the monsters'
 // line, the hand lies at y = -500), the battle's buttons and the item window are tapped.
 using System;
@@ -127,7 +127,7 @@ public class BattleTests
         }
     }
 
-    // 5. Battle: attacking, the win and its pay
+    // Battle: attacking, the win and its pay
     [Fact]
     public void CardsOnTheMonstersWinGoldExpALevelAndTheQuestKill()
     {
@@ -306,7 +306,6 @@ public class BattleTests
         Assert.Equal(0f, bar.fillAmount);
     }
 
-    // Issue 14, 10
     [Fact]
     public void HeatModeEndsWithItsBattle()
     {
@@ -342,7 +341,7 @@ public class BattleTests
         Assert.Equal(95, Player.PlayerHp);
     }
 
-    // Issue 22: a death by poison at the start of the player's turn is saved like any other.
+    // A death by poison at the start of the player's turn is saved like any other.
     [Fact]
     public void ADeathByPoisonAtTheTurnsStartIsKeptAfterAQuit()
     {
@@ -357,7 +356,7 @@ public class BattleTests
         Assert.Contains("gameOverWindow/textTitle: GOW_TITLE", game.Do("wait 3", "show"));
     }
 
-    // 9. The battle tutorial (dungeon 17), offered at the training ground: every phase runs in turn
+    // The battle tutorial (dungeon 17), offered at the training ground: every phase runs in turn
     [Fact]
     public void TheBattleTutorialRunsEveryLessonAndEndsAtTheTrainingGround()
     {
@@ -370,7 +369,7 @@ public class BattleTests
         {
             game.Do("tap TownManager.OnClickSelectButton 1", "wait 4");
             Assert.Equal("Dummy", Monsters.Single().data.Name);
-            Assert.Equal("TUTORIAL_003", Message);   // issue 26, 16: not the spawn message begun just before
+            Assert.Equal("TUTORIAL_003", Message);   // not the spawn message begun just before
             for (int i = 0; i < 40 && tutorial.phase != TutorialController.Phase.Completed; i++)
             {
                 switch (tutorial.phase)
@@ -414,7 +413,7 @@ public class BattleTests
         Assert.Contains("textSelect2: TOWN_TRAINING_SELECT_2", game.Show());
     }
 
-    // 5. Battle: a card lifted off the hand without a target is used on the player
+    // Battle: a card lifted off the hand without a target is used on the player
     [Fact]
     public void APhysicalCardLiftedOffTheHandGuardsAndAMagicCardHeals()
     {
@@ -432,7 +431,7 @@ public class BattleTests
         Assert.Equal(hp + 20, Player.PlayerHp);
     }
 
-    // Issue 9 job 2: the growth boost bought doubles a won fight's pay
+    // The growth boost bought doubles a won fight's pay
     [Fact]
     public void GrowthBoostDoublesAWonFightsGoldAndExp()
     {
@@ -445,7 +444,7 @@ public class BattleTests
         Assert.Equal((160, 60), (Player.CoinCount, Player.PlayerExp));
     }
 
-    // Issue 10 slip 2: a monster that runs away is no kill for a kill-count quest
+    // A monster that runs away is no kill for a kill-count quest
     [Fact]
     public void AMonsterThatFleesIsNoQuestKill()
     {
@@ -465,8 +464,7 @@ public class BattleTests
         Assert.Equal(120, Player.CoinCount);
     }
 
-    // 6. Items in battle
-    // and issue 10 slip 1: the weakness boost is decided for each monster
+    // Items in battle, and the weakness boost is decided for each monster
     [Fact]
     public void ABombHitsEveryMonsterAndOnlyTheWeakOneHarder()
     {

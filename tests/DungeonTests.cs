@@ -1,5 +1,5 @@
-// The dungeon's jobs (issue 8: 1-4, 7, 8, 10), the review prompt after a boss (issue 9, 5) and two
-// dungeon slips (issue 10, 3 and 5), driven through the host's commands as a player would tap them.
+// The dungeon's jobs, the review prompt after a boss and the rules they rest on, driven through the
+// host's commands as a player would tap them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -94,7 +94,7 @@ public class DungeonTests
         return cards.GetCardStatus(i);
     }
 
-    // 1. Stage select and entering
+    // Stage select and entering
     [Fact]
     public void StageSelectEntersDungeonOneSavesItsLayoutAndShowsTheMarkerPopupsOnce()
     {
@@ -127,7 +127,7 @@ public class DungeonTests
         Assert.Equal(layout, string.Join("|", DungeonAreaManager.GetInstance().ListDungeonArea.Select(a => a.SaveData)));
     }
 
-    // 2. Exploring
+    // Exploring
     [Fact]
     public void WalkingTiresWithoutTimePassingAndTheEntranceAsksBeforeReturningToTown()
     {
@@ -232,7 +232,7 @@ public class DungeonTests
         WalkTo(a => a.Area == DungeonArea.TypeArea.Spring);
         Assert.Equal("listImageMarkerIcon3", MarkerIcon());   // Back
 
-        // Issue 26, 14: outside story mode each entry is a new layout, with no marker from before.
+        // Outside story mode each entry is a new layout, with no marker from before.
         Enter(mode: "OnClickChallengeMode");
         game.Do("tap DungeonController.OnClickMarkerButton", "wait 1", "tap DialogYesNo.OnClickButtonYes");
         game.Do("tap DungeonController.OnClickSelection 2", "wait 0.5", "tap DialogYesNo.OnClickButtonYes", "wait 3");
@@ -240,7 +240,7 @@ public class DungeonTests
         Assert.Equal(-1, PreviewLabs.PlayerPrefs.GetInt("Challenge.DungeonAreaManager.markarIndex.01"));
     }
 
-    // 3. Random events
+    // Random events
     [Fact]
     public void TheMerchantSellsItemsAndEquipmentAtOneAndAHalfTimesThePrice()
     {
@@ -284,7 +284,7 @@ public class DungeonTests
         Assert.Equal((50, 25), (Player.PlayerHp, Player.CoinCount));
         game.Do("wait 2");
 
-        // Issue 26, 8: gold enough for the healer to come but short of the price is refused.
+        // Gold enough for the healer to come but short of the price is refused.
         Event(RandomEvent.Type.Heal);
         Choose(0);
         Assert.Contains("textMessage: RE_POWERUP_NO_MONEY", Choose(0));
@@ -392,7 +392,7 @@ public class DungeonTests
         Assert.Contains("textButton1: DM_SELECT_REST", game.Show());
     }
 
-    // 4. Treasure chests
+    // Treasure chests
     [Fact]
     public void ATrappedChestIsUnlockedWithACardAndGivesEquipment()
     {
@@ -401,7 +401,7 @@ public class DungeonTests
         Event(RandomEvent.Type.Treasure);
         Assert.Contains("textMessage: TE_TRAP", Choose(0));
         Assert.Contains("textMessage: TE_CLEAR_TRAP_START", Choose(0));
-        Assert.False(GameRun.Field<Text>(Dungeon, "textButton1").transform.parent.GetComponent<Button>().interactable);   // issue 14, 7: the empty slot
+        Assert.False(GameRun.Field<Text>(Dungeon, "textButton1").transform.parent.GetComponent<Button>().interactable);   // the empty slot
         UseFirstEnabledCard();
         game.Do("wait 8");
         Assert.Single(EquipManager.GetInstance().ListItem);
@@ -471,7 +471,7 @@ public class DungeonTests
         Assert.Equal(5010, EquipManager.GetInstance().ListItem.Single().Id);  // the floor's TreasureExLvList is rarity 2
     }
 
-    // 7. Game over
+    // Game over
     void Die()
     {
         Enter();
@@ -480,7 +480,7 @@ public class DungeonTests
         Assert.Contains("gameOverWindow/textTitle: GOW_TITLE", Choose(0, 4));
     }
 
-    // Issue 14, 9: the death is saved, and a new start goes back to the game-over window.
+    // The death is saved, and a new start goes back to the game-over window.
     [Fact]
     public void ADeathOutOfBattleOrInItIsKeptAfterAQuit()
     {
@@ -499,7 +499,7 @@ public class DungeonTests
         Assert.Contains("gameOverWindow/textTitle: GOW_TITLE", game.Do("wait 3", "show"));
     }
 
-    // Issue 14, 6: a choice tapped while dying is refused, and the revive gives the choices back.
+    // A choice tapped while dying is refused, and the revive gives the choices back.
     [Fact]
     public void DyingByAFloorTrapKeepsTheChoicesOffUntilTheRevive()
     {
@@ -574,7 +574,7 @@ public class DungeonTests
         Assert.Equal((true, 100, 0), (Battle.IsInBattle, Player.PlayerHp, Player.StoneCount));
     }
 
-    // 8. Bad-status help
+    // Bad-status help
     [Fact]
     public void BadStatusHelpExplainsEachStatusWithItsTurnsLeft()
     {
@@ -594,7 +594,7 @@ public class DungeonTests
         Assert.DoesNotContain("badStatusBasePanel", Tap("BadStatusHelpController.HideHelp", 0.1f));
     }
 
-    // 10. Leaving and starting again
+    // Leaving and starting again
     [Fact]
     public void QuittingOnB2FResumesInTheSameArea()
     {
@@ -624,7 +624,7 @@ public class DungeonTests
         Assert.Contains("messageWindow/textMessage: BE_FMT_MONSTER_WAITING", game.Show());
     }
 
-    // Issue 26, 2: a hand that an older version kept in Unity's store is dealt at the first start.
+    // A hand that an older version kept in Unity's store is dealt at the first start.
     [Fact]
     public void AHandKeptByAnOlderVersionIsDealtAtTheFirstStart()
     {
@@ -636,7 +636,7 @@ public class DungeonTests
         Assert.Equal(new[] { 11, 12, 16, 17, 21 }, Enumerable.Range(0, cards.CardMax).Select(i => cards.GetCardStatus(i).CardID));
     }
 
-    // Issue 9, 5: the review prompt after the warp out of a beaten boss's room
+    // The review prompt after the warp out of a beaten boss's room
     void BeatTheBoss()
     {
         WalkTo(a => a.Event == DungeonArea.TypeEvent.Boss);
@@ -668,7 +668,7 @@ public class DungeonTests
         Assert.DoesNotContain("RM_MSG_REVIEW", Warp());
     }
 
-    // Issue 15, 1, 7 and 2: PC003's quest unlocks dungeon 13, whose boss plays its end scenario with a
+    // PC003's quest unlocks dungeon 13, whose boss plays its end scenario with a
     // choice, then the ending; the EndingScene's button goes back to the title.
     [Fact]
     public void TheLastDungeonsBossEndsInItsScenarioTheEndingAndBackToTheTitle()
@@ -699,7 +699,7 @@ public class DungeonTests
         Assert.Equal("Title", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
     }
 
-    // Issue 15, 6: the stone covers one card per two turns, and a covered card can't be dragged.
+    // The stone covers one card per two turns, and a covered card can't be dragged.
     [Fact]
     public void TheStoneCoversACardThatThenCannotBeDragged()
     {
@@ -719,7 +719,6 @@ public class DungeonTests
         Assert.Equal("", game.Do("drag CardUseCheck#1 0 200"));
     }
 
-    // Issue 10, 3 and 5
     [Fact]
     public void TheLoggedRandomEventIsTheOneThatStarts()
     {

@@ -1,4 +1,4 @@
-// The town's jobs (issue 7), each driven through the host's commands as a player would tap them.
+// The town's jobs, each driven through the host's commands as a player would tap them.
 using System;
 using System.Linq;
 using UnityEngine;
@@ -36,7 +36,7 @@ public class TownTests
         return GameRun.Field<GameObject>(UIManager.GetInstance(), "lockBottomButtonObject").activeSelf;
     }
 
-    // 1. Start and resume
+    // Start and resume
     [Fact]
     public void NewGameShowsMayohAndTheStatusAndAQuitKeepsWhatWasDone()
     {
@@ -48,7 +48,7 @@ public class TownTests
             "textHp: 100", "textHpMax: 100", "textCoinCount: 100", "textStoneCount: 0" }) Assert.Contains(s, screen);
         Assert.Contains("textPlayerLv: 1", Tap("TownManager.OnClickStatus"));
 
-        // Issue 13: the language, a soul transfer, a walk and the ad's stones survive a quit.
+        // The language, a soul transfer, a walk and the ad's stones survive a quit.
         Go(1);
         Tap("CharacterSelectWindowController.OnClickSelect");
         Yes();
@@ -63,7 +63,7 @@ public class TownTests
         Assert.Equal(2, Player.CharacterId);
     }
 
-    // 2. Moving: half an hour per faded move; background and music follow place and time
+    // Moving: half an hour per faded move; background and music follow place and time
     [Fact]
     public void MovesPassHalfAnHourAndBackgroundAndMusicFollowPlaceAndTime()
     {
@@ -84,7 +84,7 @@ public class TownTests
         Assert.Equal(SoundManager.BGM.BarCrowded, SoundManager.GetInstance().GetCurrentBGM());
     }
 
-    // 3. The inn
+    // The inn
     [Fact]
     public void InnRestAndSleepChargeGoldPassTimeAndHeal()
     {
@@ -115,7 +115,7 @@ public class TownTests
         Assert.Contains("textTime: 07:00", screen);
     }
 
-    // 4. The bar
+    // The bar
     [Fact]
     public void BarDrinkHealsAsksOnlyOnceAndShowsAnInterstitialEveryThirdDrink()
     {
@@ -153,7 +153,7 @@ public class TownTests
         Assert.False(BottomBarLocked());
     }
 
-    // 5. Training
+    // Training
     [Fact]
     public void TrainingBuysALevelWithGold()
     {
@@ -178,7 +178,7 @@ public class TownTests
         Assert.Equal((1, 20), (Player.PlayerLv, Player.CoinCount));
     }
 
-    // 6. Mayoh's services
+    // Mayoh's services
     [Fact]
     public void MayohMovesToTheLastDayAndBackToTheFirstForTenStonesEach()
     {
@@ -249,7 +249,7 @@ public class TownTests
         Assert.Equal(1, Player.CharacterId);
     }
 
-    // 7. The weapon shop
+    // The weapon shop
     [Fact]
     public void WeaponShopSellsWhatTheGoldCoversAndNothingElse()
     {
@@ -261,15 +261,15 @@ public class TownTests
         Tap("EquipSelect#0.OnClickImage");
         string screen = Tap("ShopWindowController.OnClickBuy");
         Assert.Contains("shopWindow/textMessage: SWC_MSG_ITHANKS", screen);
-        Assert.Contains("textCoinCount: 90", screen);   // issue 14, 4
+        Assert.Contains("textCoinCount: 90", screen);
         Assert.Equal(1010, Equip.ListItem.Single().Id);
         Tap("EquipSelect#0.OnClickImage");
         Tap("ShopWindowController.OnClickBuy");
-        Assert.NotSame(Equip.ListItem[0], Equip.ListItem[1]);   // issue 14, 2: each buy is a piece of its own
+        Assert.NotSame(Equip.ListItem[0], Equip.ListItem[1]);   // each buy is a piece of its own
         Assert.Contains("textSelect1: TOWN_WEAPON_SHOP_SELECT_1", Tap("ShopWindowController.OnClickExit", 3));
     }
 
-    // Issue 15, 3: both town shops page to a second group.
+    // Both town shops page to a second group.
     [Fact]
     public void BothTownShopsPageToASecondGroup()
     {
@@ -283,7 +283,7 @@ public class TownTests
         Assert.Contains("itemShopWindow/slot3/Text: 100", Tap("ItemShopWindowController.OnClickGroupRight"));
     }
 
-    // Issue 15, 4: a shield, an accessory and an axe too heavy for a new character, bought in town.
+    // A shield, an accessory and an axe too heavy for a new character, bought in town.
     [Fact]
     public void ShieldAccessoryAndATooHeavyAxeAreBoughtAndTreatedApart()
     {
@@ -309,7 +309,7 @@ public class TownTests
         Assert.Contains("equipWindow/textMessage: EWC_CAN_NOT_POWERUP", Tap("EquipWindowController.OnClickPowerUp"));
     }
 
-    // Issue 19: what EquipItem takes off the other hand leaves the weight that the window checks.
+    // What EquipItem takes off the other hand leaves the weight that the window checks.
     [Fact]
     public void AShieldBesideTheTwoHandedAxeTakesItOffAndOnlyATrueOverweightIsRefused()
     {
@@ -329,7 +329,7 @@ public class TownTests
         Assert.Equal(new[] { 1010, 2010 }, Equip.ListItem.Select(i => i.Id));
     }
 
-    // Issue 26, 15 and 19-21: a change that would take the other hand's piece off keeps it when
+    // A change that would take the other hand's piece off keeps it when
     // it is cursed or the bag has no place for it; the window counts a shield that stays.
     [Fact]
     public void TheOtherHandsPieceStaysWhenItIsCursedOrTheBagIsFull()
@@ -376,7 +376,7 @@ public class TownTests
         Assert.Equal(Equip.MaxItemCount, Equip.ListItem.Count);
     }
 
-    // 8. Selling, powering up, storage, identifying, releasing curses
+    // Selling, powering up, storage, identifying, releasing curses
     [Fact]
     public void SellingEquipmentPaysItsPriceAndGivesBackTheBottomBar()
     {
@@ -450,7 +450,7 @@ public class TownTests
         Assert.Contains("textMessage: TOWN_GENERAL_SHOP__NO_UNKNOWN_ITEM", Tap("TownManager.OnClickSelectButton 0"));
         game.Restart();
         game.EnterTown();
-        Assert.Equal(60, Player.CoinCount);   // issue 14, 3
+        Assert.Equal(60, Player.CoinCount);
     }
 
     [Fact]
@@ -473,7 +473,7 @@ public class TownTests
         Assert.Equal(0, Player.CoinCount);
     }
 
-    // 9. Items, and equipment from the bottom bar
+    // Items, and equipment from the bottom bar
     [Fact]
     public void GeneralMerchantSellsItemsAndBuysThemBack()
     {
@@ -554,7 +554,7 @@ public class TownTests
         Assert.Single(Equip.ListItem);
     }
 
-    // 10. Quests
+    // Quests
     [Fact]
     public void QuestBoardQuestIsAcceptedThenHandedInForItsReward()
     {
@@ -578,7 +578,7 @@ public class TownTests
         Assert.Contains("textSelect1: TOWN_BAR_SELECT_1", Tap("QuestWindowController.OnClickCancel", 2));
         game.Restart();
         game.EnterTown();
-        Assert.Empty(ItemManager.GetInstance().ListItem);   // issue 14, 1: the handed-in Potion stays handed in
+        Assert.Empty(ItemManager.GetInstance().ListItem);   // the handed-in Potion stays handed in
     }
 
     [Fact]
@@ -601,8 +601,8 @@ public class TownTests
         Assert.Empty(ItemManager.GetInstance().ListItem);
     }
 
-    // 11. The status window
-    // Issue 15, 5 and 1: the material and equipment quests, whose stages are dungeons 6 and 7.
+    // The status window
+    // The material and equipment quests, whose stages are dungeons 6 and 7.
     [Fact]
     public void MaterialAndEquipmentQuestsUnlockDungeonsSixAndSevenAndAreHandedIn()
     {
@@ -647,7 +647,7 @@ public class TownTests
         Assert.Equal((13, 0), (Player.PlayerVit, Player.PlayerGp));
     }
 
-    // 12. Settings
+    // Settings
     [Fact]
     public void SettingsKeepTextSpeedFlashAndMusic()
     {
@@ -679,7 +679,7 @@ public class TownTests
         Assert.Equal("Title", Scene());
     }
 
-    // 13. Day 30
+    // Day 30
     [Fact]
     public void SleepingPastTheLastDayIsTimeOverAndMayohStartsDayOne()
     {
@@ -703,7 +703,7 @@ public class TownTests
         Assert.Contains("textMessage: TOWN_MAYOH_TIME_OVER", Go(3));
     }
 
-    // 14. The ending
+    // The ending
     [Fact]
     public void EndingPlaceShowsMayohsEndingThenLoadsTheEndingScene()
     {
@@ -719,7 +719,7 @@ public class TownTests
         Assert.Equal("Mayoh", PreviewLabs.PlayerPrefs.GetString("Story.PlayerData.TownPlace"));
     }
 
-    // Issue 10's slips in the town's code
+    // Rules in the town's code
 
     [Fact]
     public void ShopOpensOnItsFirstPageAfterPagingInAnotherShop()
