@@ -512,7 +512,7 @@ public class DungeonController : MonoBehaviour {
 			if(!IsInLoad) {
 				// With isRaiseRandomEvent false no roll is made and the area behaves as if no
 				// event occurred.
-				RandomEvent.Type eventType = (RandomEvent.Type)(isRaiseRandomEvent ? (int)randomEvent.GetRandomEvent() : (int)RandomEvent.Type.None);
+				RandomEvent.Type eventType = isRaiseRandomEvent ? randomEvent.GetRandomEvent() : RandomEvent.Type.None;
 				string message = dungeonData.DescNoEvent;
 				if( eventType != RandomEvent.Type.None ) {
 					message = $"イベント発生：{eventType}";

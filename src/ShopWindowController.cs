@@ -322,7 +322,7 @@ public class ShopWindowController : EquipWindowController
     {
         if (IsDungeon()) {
             // The markup rounds down through float, e.g. price 101 becomes 151.5, shown as 151.
-            return (int)((float) equipData.Price * 1.5f);
+            return (int)(equipData.Price * 1.5f);
         }
         return equipData.Price;
     }

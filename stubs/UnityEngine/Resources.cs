@@ -60,8 +60,7 @@ namespace UnityEngine
 
         static Object LoadTable(JObject json)
         {
-            Object table = (Object)json.ToObject(FindType((string)json["class"], typeof(ScriptableObject)));
-            return table;
+            return (Object)json.ToObject(FindType((string)json["class"], typeof(ScriptableObject)));
         }
 
         static GameObject LoadPrefab(JObject json, string name)
