@@ -564,7 +564,7 @@ public class EquipManager
                 }
                 else if (isEquipTwoHand)                     // 二手武器
                 {
-                    if (IsCanRemoveShieldForTwoHand() == false)
+                    if (IsCanRemoveOtherHand(EquipType.Shield, EquipType.Weapon) == false)
                     {
                         return false;
                     }
@@ -572,7 +572,7 @@ public class EquipManager
                     SetEquipSlotItem(equipType, equipItemInfo);
                     ReplaceItem(index, replaceEquipItemInfo);       // 入れ替え
                     // The shield is force-removed after the weapon is set. It is appended through
-                    // AddItem, which has room: IsCanRemoveShieldForTwoHand asked for a free place.
+                    // AddItem, which has room: IsCanRemoveOtherHand asked for a free place.
                     if (isEmptyShieldSlot == false)
                     {
                         // 盾を外す
@@ -588,7 +588,7 @@ public class EquipManager
                 }
                 else if (IsCanEquipWithTwoHand(equipItemInfo))
                 {
-                    if (IsCanRemoveShieldForTwoHand() == false)
+                    if (IsCanRemoveOtherHand(EquipType.Shield, EquipType.Weapon) == false)
                     {
                         return false;
                     }
@@ -645,16 +645,8 @@ public class EquipManager
                 // takes that weapon off, so a cursed weapon blocks the shield, and so does a full
                 // inventory when the old shield takes the new one's place.
                 bool isRemoveWeapon = isEmptyWeaponSlot == false && (isTwoHand || GetWeaponSlotWeight() + equipData.Weight > playerData.PlayerStr);
-                if (isRemoveWeapon && weaponEquipItemInfo.IsCursed)
+                if (isRemoveWeapon && IsCanRemoveOtherHand(EquipType.Weapon, EquipType.Shield) == false)
                 {
-                    // 外せない
-                    ShowDialogCursedItem();
-                    return false;
-                }
-                if (isRemoveWeapon && isEmptyShieldSlot == false && GetCountEmptySlot() < 1)
-                {
-                    // 外した武器を戻す空きがない
-                    DialogOk.Show(0, null, Str.EWC_ERROR_EQUIP_FULL);
                     return false;
                 }
                 // 盾スロットに装備する
@@ -691,21 +683,22 @@ public class EquipManager
     }
 
 
-    // 両手で持つために盾を外せるか。呪われているか、外した盾を戻す空きがなければダイアログを出してfalse
-    private bool IsCanRemoveShieldForTwoHand()
+    // equipTypeに装備するためにもう片方の手(removeType)の装備を外せるか。
+    // 呪われているか、外した装備を戻す空きがなければダイアログを出してfalse
+    private bool IsCanRemoveOtherHand(EquipType removeType, EquipType equipType)
     {
-        EquipItemInfo shieldEquipItemInfo = GetEquipSlotItem(EquipType.Shield);
-        if (shieldEquipItemInfo == null) return true;
-        if (shieldEquipItemInfo.IsCursed)
+        EquipItemInfo removeEquipItemInfo = GetEquipSlotItem(removeType);
+        if (removeEquipItemInfo == null) return true;
+        if (removeEquipItemInfo.IsCursed)
         {
             // 外せない
             ShowDialogCursedItem();
             return false;
         }
-        // 武器が空なら外した盾はその武器の場所に入る
-        if (isEmptyEquipSlot(EquipType.Weapon) == false && GetCountEmptySlot() < 1)
+        // 装備先が空なら外した装備はその場所に入る
+        if (isEmptyEquipSlot(equipType) == false && GetCountEmptySlot() < 1)
         {
-            // 外した盾を戻す空きがない
+            // 外した装備を戻す空きがない
             DialogOk.Show(0, null, Str.EWC_ERROR_EQUIP_FULL);
             return false;
         }
